@@ -1,0 +1,199 @@
+using System.Collections.Generic;
+using System.Data;
+using CnasSynchrousModel;
+using CnasSynchronousCommon;
+using CnasSynchronusIDAL;
+
+namespace CnasSynchronusDAL
+{
+    /// <summary>
+    /// 达梦数据库服务层
+    /// </summary>
+    public class DmDBService :IDmDBService, ITargetDataBaseService, ISourceDataBaseService<DmOpenParams, ConditionParams>
+    {
+        /// <summary>
+        /// 测试链接数据库
+        /// </summary>
+        /// <param name="strHost"></param>
+        /// <param name="strName"></param>
+        /// <param name="strUser"></param>
+        /// <param name="strPwd"></param>
+        /// <returns></returns>
+        public bool TestConnect(string strHost, string strName, string strUser, string strPwd, string strPort)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(strHost, strPort, strName, strUser, strPwd);
+            return dmDAL.LinkCnasTest();
+        }
+        /// <summary>
+        /// 获取所有测项表(全量数据)
+        /// </summary>
+        /// <param name="t"></param>
+        /// <returns></returns>
+        public Dictionary<string, DataTable> GetInstrumentData(DmOpenParams t)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(t.StrHost, t.StrPort, t.StrServer, t.StrUser, t.StrPwd);
+            return dmDAL.GetAllTableNameAndStructure(t.StrServer);
+        }
+
+        /// <summary>
+        /// 获取测项表数据
+        /// </summary>
+        /// <param name="t"></param>
+        /// <param name="u"></param>
+        /// <returns></returns>
+        public DataTable GetInstrumentDataByDate(DmOpenParams t, ConditionParams u)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(t.StrHost, t.StrPort, t.StrServer, t.StrUser, t.StrPwd);
+            return dmDAL.GetDataByDateColumn(t.StrServer, t.autoSql.DmViewName, t.autoSql.DmViewSql, u.TableName, u.DateColumn, u.DateValue);
+        }
+
+        /// <summary>
+        /// 获取表结构
+        /// </summary>
+        /// <param name="t"></param>
+        /// <param name="u"></param>
+        /// <returns></returns>
+        public DataTable GetInstrumentDataStruct(DmOpenParams t, ConditionParams u)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(t.StrHost, t.StrPort, t.StrServer, t.StrUser, t.StrPwd);
+            return dmDAL.GetTableStruct(u.TableName, t.autoSql.DmViewName, t.autoSql.DmViewSql);
+        }
+
+        /// <summary>
+        /// 获取所有国家认可表列表
+        /// </summary>
+        /// <param name="dataBase"></param>
+        /// <returns></returns>
+        public DataTable GetAllCNASTablesName(DataBaseInfo dataBase)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(dataBase.DBHost, dataBase.DBPort, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            return dmDAL.GetTableNames(dataBase.DBName);
+        }
+
+        /// <summary>
+        /// 获取国家认可对应表结构
+        /// </summary>
+        /// <param name="strTableName"></param>
+        /// <param name="dataBase"></param>
+        /// <returns></returns>
+        public DataTable GetCNASTablesStruct(string strTableName, DataBaseInfo dataBase)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(dataBase.DBHost, dataBase.DBPort, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            return dmDAL.GetTableStruct(strTableName, "", "");
+        }
+
+        /// <summary>
+        /// 插入数据到国家认可表
+        /// </summary>
+        /// <param name="dataBase"></param>
+        /// <param name="syncParamasInfos"></param>
+        /// <returns></returns>
+        public int InsertDataToCNASTable(DataTable dt,DataBaseInfo dataBase, List<SyncParamasInfo> syncParamasInfos, string strInstrumentColumn, List<CnasConditionMapValue> lstFixedValue = null)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(dataBase.DBHost, dataBase.DBPort, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            return dmDAL.InsertCnasData(dt, syncParamasInfos, lstFixedValue, strInstrumentColumn);
+        }
+
+        /// <summary>
+        /// 获取国家认可表列类型和长度
+        /// </summary>
+        /// <param name="strTableName"></param>
+        /// <param name="dataBase"></param>
+        /// <returns></returns>
+        public DataTable GetCNASTableTypeLenth(string strTableName, DataBaseInfo dataBase)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(dataBase.DBHost, dataBase.DBPort, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            return dmDAL.GetTableTypeAndLenth(strTableName);
+        }
+
+        /// <summary>
+        /// 使用用户名 密码 登录
+        /// </summary>
+        /// <param name="dataBase"></param>
+        /// <param name="strUserName"></param>
+        /// <param name="strPwd"></param>
+        /// <returns></returns>
+        public DataTable GetLoginNameByPwd(DataBaseInfo dataBase, string strUserName, string strPwd)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(dataBase.DBHost, dataBase.DBPort, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            strPwd = EncryptionOperation.GetMD5Hash(strPwd);
+            return new DataTable();
+        }
+
+        /// <summary>
+        /// mac地址授权验证
+        /// </summary>
+        /// <param name="dataBase"></param>
+        /// <param name="strMac"></param>
+        /// <returns></returns>
+        public bool CheckMacMessage(DataBaseInfo dataBase, string strMac)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(dataBase.DBHost, dataBase.DBPort, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            return dmDAL.CheckMacMessage(strMac);
+        }
+
+        /// <summary>
+        /// mac地址授权验证
+        /// </summary>
+        /// <param name="strConnectionString"></param>
+        /// <param name="strMac"></param>
+        /// <returns></returns>
+        public bool CheckMacMessage(string strConnectionString, string strMac)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(strConnectionString);
+            return dmDAL.CheckMacMessage(strMac);
+        }
+
+        /// <summary>
+        /// 获取表的最大时间
+        /// </summary>
+        /// <param name="strTableName"></param>
+        /// <param name="strDateColumn"></param>
+        /// <param name="strInstrumentColumn"></param>
+        /// <param name="strInstrumentValue"></param>
+        /// <returns></returns>
+        public string GetMaxTimeByTableName(DataBaseInfo dataBase, string strTableName, string strDateColumn, string strInstrumentColumn, string strInstrumentValue)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(dataBase.DBHost, dataBase.DBPort, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            return dmDAL.GetMaxTimeByTableName(strTableName, strDateColumn, strInstrumentColumn, strInstrumentValue);
+        }
+
+        /// <summary>
+        /// 获取表数据
+        /// </summary>
+        /// <param name="dataBase"></param>
+        /// <param name="strSql"></param>
+        /// <returns></returns>
+        public DataTable GetTableData(DataBaseInfo dataBase, string strSql)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(dataBase.DBHost, dataBase.DBPort, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            return dmDAL.GetTableData(strSql);
+        }
+
+        /// <summary>
+        /// 系统表操作
+        /// </summary>
+        /// <param name="dataBase"></param>
+        /// <param name="strSql"></param>
+        /// <returns></returns>
+        public bool InsertTableData(DataBaseInfo dataBase, string strSql)
+        {
+            DmDAL dmDAL = new DmDAL();
+            dmDAL.CreateConnectString(dataBase.DBHost, dataBase.DBPort, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            return dmDAL.InsertTableData(strSql);
+        }
+    }
+}
