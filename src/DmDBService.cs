@@ -126,7 +126,12 @@ namespace CnasSynchronusDAL
             DmDAL dmDAL = new DmDAL();
             dmDAL.CreateConnectString(dataBase.DBHost, dataBase.DBPort, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
             strPwd = EncryptionOperation.GetMD5Hash(strPwd);
-            return new DataTable();
+            DataTable dtLogin = new DataTable();
+            dtLogin.Columns.Add("loginname");
+            string strLoginName = dmDAL.GetLoginNameByPwd(strUserName, strPwd);
+            if (strLoginName != "")
+                dtLogin.Rows.Add(strLoginName);
+            return dtLogin;
         }
 
         /// <summary>

@@ -583,7 +583,7 @@ namespace CnasSynchronusDAL
             return dictSpecialOperaField;
         }
 
-        private static DataTable DateAndTimeTypeOpera(DataTable dt,Dictionary<string,string> DictSpecialField)
+        internal static DataTable DateAndTimeTypeOpera(DataTable dt,Dictionary<string,string> DictSpecialField)
         {
             DataTable dtNew = new DataTable();
             foreach (DataColumn dc in dt.Columns)

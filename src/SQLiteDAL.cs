@@ -14,14 +14,14 @@ namespace CnasSynchronusDAL
         /// </summary>
         private static string connectionString = string.Empty;
         /// <summary>
-        /// 配置数据库连接(加密报错)
+        /// 配置数据库连接(有密码时才写入password)
         /// </summary>
         /// <param name="datasource"></param>
         /// <param name="password"></param>
         /// <param name="version"></param>
         public static void SetConnectionString(string datasource, string password, int version = 3)
         {
-            connectionString = string.Format("Data Source={0};password={1}", datasource, password);
+            connectionString = string.IsNullOrEmpty(password) ? string.Format("Data Source={0}", datasource) : string.Format("Data Source={0};password={1}", datasource, password);
         }
 
         public static void SetConnectionString(string datasource)
