@@ -414,7 +414,7 @@ namespace CnasSynchronusDAL
                 else
                     strSql = "select * from " + strDBName + ".public." + strTableName + " where \""+ strDateColumn + "\">TO_TIMESTAMP('" + strDate + "',  'YYYY-MM-DD HH24:MI:SS');";
                 DataTable dt2 = PostgreSQLHelper.ExecuteDataSet(strSql).Tables[0];
-                Dictionary<string, string> specialFileldDt = GetSpecialOperaField(strDBName, strTableName); //对时间字段类型进行校验并返回非时间类型的字段列表
+                Dictionary<string, string> specialFileldDt = GetSpecialOperaField("public", strTableName); //对时间字段类型进行校验并返回非时间类型的字段列表（表在public模式下）
                 if (specialFileldDt.Count > 0)
                     dt = DateAndTimeTypeOpera(dt2, specialFileldDt);
                 else
@@ -462,9 +462,9 @@ namespace CnasSynchronusDAL
                 dtColumn = PostgreSQLHelper.ExecuteDataSet(strSql).Tables[0];
                 foreach (DataRow dr in dtColumn.Rows)
                 {
-                    if (dr["data_type"].ToString().ToLower() == "date" || dr["data_type"].ToString().ToLower() == "time")
+                    if (dr["udt_name"].ToString().ToLower() == "date" || dr["udt_name"].ToString().ToLower() == "time")
                     {
-                        pairs.Add(dr["column_name"].ToString(), dr["data_type"].ToString());
+                        pairs.Add(dr["column_name"].ToString(), dr["udt_name"].ToString());
                     }
                 }
             }
