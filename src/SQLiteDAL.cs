@@ -358,7 +358,7 @@ namespace CnasSynchronusDAL
                 dtTableType = ExecuteQuery(strSql);
                 foreach (DataRow dataRow in dtTableType.Rows)
                 {
-                    if (dataRow["Type"].ToString().ToLower() == "date" || dataRow["Type"].ToString().ToLower() == "time")
+                    if (dataRow["Type"].ToString().ToLower() == "date" || dataRow["Type"].ToString().ToLower() == "time" || dataRow["Type"].ToString().ToLower() == "datetime")
                     {
                         dictSpecialFieldAndType.Add(dataRow["name"].ToString(), dataRow["Type"].ToString());
                     }
