@@ -437,7 +437,7 @@ namespace CnasSynchronusDAL
 
                 DataTable dtOpera = KingbaseHelper.ExecuteDataSet(strSql, null).Tables[0];
 
-                Dictionary<string, string> dictSpeField = GetSpecialOperaField(strDBName, strTableName);
+                Dictionary<string, string> dictSpeField = GetSpecialOperaField(KingbaseHelper.strNameSpace, strTableName);
                 if (dictSpeField.Count > 0)
                     dt = DateAndTimeTypeOpera(dtOpera, dictSpeField);
                 else
@@ -530,9 +530,9 @@ namespace CnasSynchronusDAL
                 foreach (DataRow dr in dtColumn.Rows)
                 {
                     //特殊处理字段：日期类型和时间类型
-                    if (dr["data_type"].ToString().ToLower() == "date" || dr["data_type"].ToString().ToLower() == "time")
+                    if (dr["udt_name"].ToString().ToLower() == "date" || dr["udt_name"].ToString().ToLower() == "time")
                     {
-                        dictClumnNameType.Add(dr["column_name"].ToString(), dr["data_type"].ToString());
+                        dictClumnNameType.Add(dr["column_name"].ToString(), dr["udt_name"].ToString());
                     }
                 }
             }
