@@ -1,14 +1,14 @@
-using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using CnasSynchronousCommon;
+using CnasSynchronusIDAL;
 using CnasSynchrousModel;
 using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace CnasSynchronusDAL.Tests
 {
-    public class MySqlServiceTests
+    public class MySqlServiceTests : ServerServiceTests<MySQLOpenParams>
     {
         private readonly MySqlDBService service = new MySqlDBService();
         private readonly DataBaseInfo db = TestSettings.MySql;
@@ -25,9 +25,22 @@ namespace CnasSynchronusDAL.Tests
                 "CREATE TABLE macaddress (MAC_ADDRESS VARCHAR(32))");
         }
 
-        private void Exec(params string[] sqls)
+        private string ConnectionString => $"Server={db.DBHost};Port={db.DBPort};Database={db.DBName};User Id={db.DBUser};Password={db.DBPwd};";
+
+        protected override ITargetDataBaseService Target => service;
+        protected override ISourceDataBaseService<MySQLOpenParams, ConditionParams> Source => service;
+        protected override DataBaseInfo Db => db;
+        protected override int ColumnCount => 8;
+
+        protected override MySQLOpenParams Params(string viewName = null, string viewSql = null) => new MySQLOpenParams
         {
-            using (MySqlConnection conn = new MySqlConnection($"Server={db.DBHost};Port={db.DBPort};Database={db.DBName};User Id={db.DBUser};Password={db.DBPwd}"))
+            StrHost = db.DBHost, StrPort = db.DBPort, StrServer = db.DBName, StrUser = db.DBUser, StrPwd = db.DBPwd,
+            autoSql = new AutoSql { MySqlViewName = viewName, MySqlViewSql = viewSql }
+        };
+
+        protected override void Exec(params string[] sqls)
+        {
+            using (MySqlConnection conn = new MySqlConnection(ConnectionString))
             {
                 conn.Open();
                 foreach (string sql in sqls)
@@ -35,29 +48,11 @@ namespace CnasSynchronusDAL.Tests
             }
         }
 
-        private MySQLOpenParams Source(string viewName = null, string viewSql = null) => new MySQLOpenParams
-        {
-            StrHost = db.DBHost, StrPort = db.DBPort, StrServer = db.DBName, StrUser = db.DBUser, StrPwd = db.DBPwd,
-            autoSql = new AutoSql { MySqlViewName = viewName, MySqlViewSql = viewSql }
-        };
+        protected override bool CheckMacByConnectionString(string strMac) => service.CheckMacMessage(ConnectionString, strMac);
 
         [Fact]
-        public void TestConnect_IsTrueForTheServerAndFalseForAClosedPort()
+        public void GetCNASTableTypeLenth_DescribesEachColumn()
         {
-            Assert.True(service.TestConnect(db.DBHost, db.DBName, db.DBUser, db.DBPwd, db.DBPort));
-            Assert.False(service.TestConnect(TestSettings.ClosedHost, db.DBName, db.DBUser, db.DBPwd, TestSettings.ClosedPort));
-        }
-
-        [Fact]
-        public void TableNamesStructureAndColumnTypes()
-        {
-            DataTable names = service.GetAllCNASTablesName(db);
-            Assert.Contains(names.Rows.Cast<DataRow>(), r => r["TABNAME"].ToString() == "cnas_result");
-
-            DataTable structure = service.GetCNASTablesStruct("cnas_result", db);
-            Assert.Equal(0, structure.Rows.Count);
-            Assert.Equal(8, structure.Columns.Count);
-
             DataTable types = service.GetCNASTableTypeLenth("cnas_result", db);
             DataRow item = Assert.Single(types.Select("ColumnName = 'item'"));
             Assert.Equal("varchar", item["DataType"].ToString());
@@ -68,8 +63,8 @@ namespace CnasSynchronusDAL.Tests
         public void GetLoginNameByPwd_FindsTheUserByHashedPasswordOnly()
         {
             DataTable ok = service.GetLoginNameByPwd(db, "admin", "secret");
-            Assert.Equal("Administrator", Assert.Single(ok.Rows.Cast<DataRow>()).ItemArray[2]);
-            Assert.Equal(0, service.GetLoginNameByPwd(db, "admin", "wrong").Rows.Count);
+            Assert.Equal("Administrator", Assert.Single(ok.Rows.Cast<DataRow>())["loginname"]);
+            Assert.Empty(service.GetLoginNameByPwd(db, "admin", "wrong").Rows);
         }
 
         [Fact]
@@ -77,77 +72,6 @@ namespace CnasSynchronusDAL.Tests
         {
             Assert.Equal("2021-03-31 11:45:00", service.GetMaxTimeByTableName(db, "cnas_result", "updated", "", ""));
             Assert.Equal("2021-03-30 10:30:00", service.GetMaxTimeByTableName(db, "cnas_result", "updated", "instrument", "A1"));
-        }
-
-        [Fact]
-        public void InsertDataToCNASTable_InsertsUpdatesAndSkipsUnchangedRows()
-        {
-            Exec("DELETE FROM cnas_result");
-            DataTable rows = TargetRows.Rows(new object[] { "N1", "ash", "1.5", "2021-04-01", "LabA", "X9" }, new object[] { "N2", "sulfur", "0.75", "2021-04-02", "LabA", "X9" });
-            Assert.Equal(2, service.InsertDataToCNASTable(rows, db, TargetRows.Mapping(), "instrument", TargetRows.Fixed()));
-
-            DataTable stored = service.GetTableData(db, "select * from cnas_result order by sample_no");
-            Assert.Equal(2, stored.Rows.Count);
-            Assert.Equal("LabA", stored.Rows[0]["lab"]);
-            Assert.Equal("X9", stored.Rows[1]["instrument"]);
-
-            DataTable changed = TargetRows.Rows(new object[] { "N1", "ash", "1.8", "2021-04-01", "LabA", "X9" });
-            Assert.Equal(1, service.InsertDataToCNASTable(changed, db, TargetRows.Mapping(), "instrument", TargetRows.Fixed()));
-            Assert.Equal(1.8m, service.GetTableData(db, "select val from cnas_result where sample_no='N1'").Rows[0][0]);
-
-            DataTable same = TargetRows.Rows(new object[] { "N2", "sulfur", "0.75", "2021-04-02", "LabA", "X9" });
-            Assert.Equal(-2, service.InsertDataToCNASTable(same, db, TargetRows.Mapping(), "instrument", TargetRows.Fixed()));
-        }
-
-        [Fact]
-        public void GetTableDataAndInsertTableData_RunTheGivenSql()
-        {
-            Assert.True(service.InsertTableData(db, "update cnas_result set lab='M' where sample_no='S1'"));
-            Assert.False(service.InsertTableData(db, "update cnas_result set lab='M' where sample_no='none'"));
-            Assert.Equal("M", service.GetTableData(db, "select lab from cnas_result where sample_no='S1'").Rows[0][0]);
-        }
-
-        [Fact]
-        public void CheckMacMessage_RefusesAnUnknownMacAddress()
-        {
-            Assert.False(service.CheckMacMessage(db, "00-11-22-33-44-55"));
-            string conn = $"Server={db.DBHost};Port={db.DBPort};Database={db.DBName};User Id={db.DBUser};Password={db.DBPwd};";
-            Assert.False(service.CheckMacMessage(conn, "00-11-22-33-44-55"));
-        }
-
-        [Fact]
-        public void GetInstrumentData_ListsEveryTableWithItsColumns()
-        {
-            Dictionary<string, DataTable> tables = service.GetInstrumentData(Source());
-            Assert.Contains("CNAS_RESULT", tables.Keys);
-            Assert.Contains("USER", tables.Keys);
-            Assert.Equal(8, tables["CNAS_RESULT"].Columns.Count);
-            Assert.Equal(0, tables["CNAS_RESULT"].Rows.Count);
-        }
-
-        [Fact]
-        public void GetInstrumentDataByDate_ReturnsLaterRowsWithDateAndTimeAsText()
-        {
-            ConditionParams cond = new ConditionParams { TableName = "cnas_result", DateColumn = "updated", DateValue = "2021-03-29 00:00:00" };
-            DataTable dt = service.GetInstrumentDataByDate(Source(), cond);
-            Assert.Equal(2, dt.Rows.Count);
-            DataRow s2 = dt.Select("sample_no = 'S2'")[0];
-            Assert.Equal("2021-03-30", s2["test_date"]);
-            Assert.Equal("10:30:00", s2["test_time"]);
-
-            ConditionParams viewCond = new ConditionParams { TableName = "v_result", DateColumn = "updated", DateValue = "2021-03-30 12:00:00" };
-            DataTable view = service.GetInstrumentDataByDate(Source("v_result", "select sample_no, updated from cnas_result"), viewCond);
-            Assert.Equal("S3", Assert.Single(view.Rows.Cast<DataRow>())["sample_no"]);
-        }
-
-        [Fact]
-        public void GetInstrumentDataStruct_ReturnsTableOrViewColumns()
-        {
-            DataTable table = service.GetInstrumentDataStruct(Source(), new ConditionParams { TableName = "cnas_result" });
-            Assert.Equal(8, table.Columns.Count);
-            DataTable view = service.GetInstrumentDataStruct(Source("v_result", "select sample_no, updated from cnas_result"), new ConditionParams { TableName = "v_result" });
-            Assert.Equal(new[] { "sample_no", "updated" }, view.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            Assert.Equal(0, view.Rows.Count);
         }
     }
 }

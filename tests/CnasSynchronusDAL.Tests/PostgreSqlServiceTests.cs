@@ -1,130 +1,68 @@
-using System.Collections.Generic;
-using System.Data;
-using System.Linq;
+using CnasSynchronusIDAL;
 using CnasSynchrousModel;
 using Npgsql;
-using Xunit;
 
 namespace CnasSynchronusDAL.Tests
 {
-    public class PostgreSqlServiceTests
+    /// <summary>
+    /// GetCNASTableTypeLenth, GetLoginNameByPwd and GetMaxTimeByTableName send SQL that PostgreSQL
+    /// rejects (README); the other jobs are tested here.
+    /// </summary>
+    public class PostgreSqlServiceTests : ServerServiceTests<PostgreSQLOpenParams>
     {
         private readonly PostgreSqlDBService service = new PostgreSqlDBService();
         private readonly DataBaseInfo db = TestSettings.PostgreSql;
 
         public PostgreSqlServiceTests()
         {
-            Exec("DROP TABLE IF EXISTS cnas_result",
-                "CREATE TABLE cnas_result (sample_no VARCHAR(32) NOT NULL PRIMARY KEY, item VARCHAR(32), val NUMERIC(10,2), test_date DATE, test_time TIME, updated TIMESTAMP, lab VARCHAR(32), instrument VARCHAR(32))",
-                "INSERT INTO cnas_result VALUES ('S1','ash',1.50,'2021-03-28','08:00:00','2021-03-28 08:00:00','L','A1'),('S2','ash',2.50,'2021-03-30','10:30:00','2021-03-30 10:30:00','L','A1'),('S3','ash',3.50,'2021-03-31','11:45:00','2021-03-31 11:45:00','L','B1')",
-                "DROP TABLE IF EXISTS macaddress",
-                "CREATE TABLE macaddress (MAC_ADDRESS VARCHAR(32))");
+            Exec("DROP TABLE IF EXISTS cnas_result", PgTables.ResultTable, PgTables.ResultRows,
+                "DROP TABLE IF EXISTS macaddress", "CREATE TABLE macaddress (MAC_ADDRESS VARCHAR(32))");
         }
 
-        internal static string ConnectionString(DataBaseInfo db) => $"Host={db.DBHost};Port={db.DBPort};Database={db.DBName};Username={db.DBUser};Password={db.DBPwd}";
+        private string ConnectionString => PgTables.ConnectionString(db);
 
-        private void Exec(params string[] sqls)
-        {
-            using (NpgsqlConnection conn = new NpgsqlConnection(ConnectionString(db)))
-            {
-                conn.Open();
-                foreach (string sql in sqls)
-                    new NpgsqlCommand(sql, conn).ExecuteNonQuery();
-            }
-        }
+        protected override ITargetDataBaseService Target => service;
+        protected override ISourceDataBaseService<PostgreSQLOpenParams, ConditionParams> Source => service;
+        protected override DataBaseInfo Db => db;
+        protected override int ColumnCount => 8;
 
-        private PostgreSQLOpenParams Source(string viewName = null, string viewSql = null) => new PostgreSQLOpenParams
+        protected override PostgreSQLOpenParams Params(string viewName = null, string viewSql = null) => new PostgreSQLOpenParams
         {
             StrHost = db.DBHost, StrPort = db.DBPort, StrServer = db.DBName, StrUser = db.DBUser, StrPwd = db.DBPwd,
             autoSql = new AutoSql { PostgreSqlViewName = viewName, PostgreSqlViewSql = viewSql }
         };
 
-        [Fact]
-        public void TestConnect_IsTrueForTheServerAndFalseForAClosedPort()
+        protected override void Exec(params string[] sqls) => PgTables.Exec(ConnectionString, sqls);
+
+        protected override bool CheckMacByConnectionString(string strMac) => service.CheckMacMessage(ConnectionString, strMac);
+    }
+
+    /// <summary>
+    /// PostgreSQL stands in for the PostgreSQL, Kingbase and Dameng servers.
+    /// </summary>
+    internal static class PgTables
+    {
+        public const string ResultTable = "CREATE TABLE cnas_result (sample_no VARCHAR(32) NOT NULL PRIMARY KEY, item VARCHAR(32), val NUMERIC(10,2), test_date DATE, test_time TIME, updated TIMESTAMP, lab VARCHAR(32), instrument VARCHAR(32))";
+        public const string ResultRows = "INSERT INTO cnas_result VALUES ('S1','ash',1.50,'2021-03-28','08:00:00','2021-03-28 08:00:00','L','A1'),('S2','ash',2.50,'2021-03-30','10:30:00','2021-03-30 10:30:00','L','A1'),('S3','ash',3.50,'2021-03-31','11:45:00','2021-03-31 11:45:00','L','B1')";
+
+        /// <summary>
+        /// An Npgsql connection string; a database named DB.SCHEMA opens DB with search path SCHEMA.
+        /// </summary>
+        public static string ConnectionString(DataBaseInfo db)
         {
-            Assert.True(service.TestConnect(db.DBHost, db.DBName, db.DBUser, db.DBPwd, db.DBPort));
-            Assert.False(service.TestConnect(TestSettings.ClosedHost, db.DBName, db.DBUser, db.DBPwd, TestSettings.ClosedPort));
+            string[] dbAndSchema = db.DBName.Split('.');
+            string conn = $"Host={db.DBHost};Port={db.DBPort};Database={dbAndSchema[0]};Username={db.DBUser};Password={db.DBPwd}";
+            return dbAndSchema.Length > 1 ? conn + $";Search Path={dbAndSchema[1]}" : conn;
         }
 
-        [Fact]
-        public void TableNamesAndStructure()
+        public static void Exec(string connectionString, params string[] sqls)
         {
-            DataTable names = service.GetAllCNASTablesName(db);
-            Assert.Contains(names.Rows.Cast<DataRow>(), r => r["TABNAME"].ToString() == "cnas_result");
-
-            DataTable structure = service.GetCNASTablesStruct("cnas_result", db);
-            Assert.Equal(0, structure.Rows.Count);
-            Assert.Equal(8, structure.Columns.Count);
-        }
-
-        [Fact]
-        public void InsertDataToCNASTable_InsertsUpdatesAndSkipsUnchangedRows()
-        {
-            Exec("DELETE FROM cnas_result");
-            DataTable rows = TargetRows.Rows(new object[] { "N1", "ash", "1.5", "2021-04-01", "LabA", "X9" }, new object[] { "N2", "sulfur", "0.75", "2021-04-02", "LabA", "X9" });
-            Assert.Equal(2, service.InsertDataToCNASTable(rows, db, TargetRows.Mapping(), "instrument", TargetRows.Fixed()));
-
-            DataTable stored = service.GetTableData(db, "select * from cnas_result order by sample_no");
-            Assert.Equal(2, stored.Rows.Count);
-            Assert.Equal("LabA", stored.Rows[0]["lab"]);
-            Assert.Equal("X9", stored.Rows[1]["instrument"]);
-
-            DataTable changed = TargetRows.Rows(new object[] { "N1", "ash", "1.8", "2021-04-01", "LabA", "X9" });
-            Assert.Equal(1, service.InsertDataToCNASTable(changed, db, TargetRows.Mapping(), "instrument", TargetRows.Fixed()));
-            Assert.Equal(1.8m, service.GetTableData(db, "select val from cnas_result where sample_no='N1'").Rows[0][0]);
-
-            DataTable same = TargetRows.Rows(new object[] { "N2", "sulfur", "0.75", "2021-04-02", "LabA", "X9" });
-            Assert.Equal(-2, service.InsertDataToCNASTable(same, db, TargetRows.Mapping(), "instrument", TargetRows.Fixed()));
-        }
-
-        [Fact]
-        public void GetTableDataAndInsertTableData_RunTheGivenSql()
-        {
-            Assert.True(service.InsertTableData(db, "update cnas_result set lab='M' where sample_no='S1'"));
-            Assert.False(service.InsertTableData(db, "update cnas_result set lab='M' where sample_no='none'"));
-            Assert.Equal("M", service.GetTableData(db, "select lab from cnas_result where sample_no='S1'").Rows[0][0]);
-        }
-
-        [Fact]
-        public void CheckMacMessage_RefusesAnUnknownMacAddress()
-        {
-            Assert.False(service.CheckMacMessage(db, "00-11-22-33-44-55"));
-            Assert.False(service.CheckMacMessage(ConnectionString(db), "00-11-22-33-44-55"));
-        }
-
-        [Fact]
-        public void GetInstrumentData_ListsEveryTableWithItsColumns()
-        {
-            Dictionary<string, DataTable> tables = service.GetInstrumentData(Source());
-            Assert.Contains("CNAS_RESULT", tables.Keys);
-            Assert.Contains("MACADDRESS", tables.Keys);
-            Assert.Equal(8, tables["CNAS_RESULT"].Columns.Count);
-            Assert.Equal(0, tables["CNAS_RESULT"].Rows.Count);
-        }
-
-        [Fact]
-        public void GetInstrumentDataByDate_ReturnsLaterRowsWithDateAndTimeAsText()
-        {
-            ConditionParams cond = new ConditionParams { TableName = "cnas_result", DateColumn = "updated", DateValue = "2021-03-29 00:00:00" };
-            DataTable dt = service.GetInstrumentDataByDate(Source(), cond);
-            Assert.Equal(2, dt.Rows.Count);
-            DataRow s2 = dt.Select("sample_no = 'S2'")[0];
-            Assert.Equal("2021-03-30", s2["test_date"]);
-            Assert.Equal("10:30:00", s2["test_time"]);
-
-            ConditionParams viewCond = new ConditionParams { TableName = "v_result", DateColumn = "updated", DateValue = "2021-03-30 12:00:00" };
-            DataTable view = service.GetInstrumentDataByDate(Source("v_result", "select sample_no, updated from cnas_result"), viewCond);
-            Assert.Equal("S3", Assert.Single(view.Rows.Cast<DataRow>())["sample_no"]);
-        }
-
-        [Fact]
-        public void GetInstrumentDataStruct_ReturnsTableOrViewColumns()
-        {
-            DataTable table = service.GetInstrumentDataStruct(Source(), new ConditionParams { TableName = "cnas_result" });
-            Assert.Equal(8, table.Columns.Count);
-            DataTable view = service.GetInstrumentDataStruct(Source("v_result", "select sample_no, updated from cnas_result"), new ConditionParams { TableName = "v_result" });
-            Assert.Equal(new[] { "sample_no", "updated" }, view.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            Assert.Equal(0, view.Rows.Count);
+            using (NpgsqlConnection conn = new NpgsqlConnection(connectionString))
+            {
+                conn.Open();
+                foreach (string sql in sqls)
+                    new NpgsqlCommand(sql, conn).ExecuteNonQuery();
+            }
         }
     }
 }
