@@ -17,6 +17,27 @@ namespace CnasSynchronusDAL.Tests
     {
         private readonly string dir = Directory.CreateTempSubdirectory("cnas-oledb").FullName;
 
+        private readonly string accessPath;
+        private readonly string excelPath;
+        private readonly string foxPath;
+
+        public OleDbSourceTests()
+        {
+            accessPath = CreateFile("lab.mdb", @"CREATE TABLE results (id INTEGER, sample TEXT, sampled DATETIME, test_time DATETIME, code_date TEXT);
+                INSERT INTO results VALUES (1, 'S1', '2021-03-28 08:00:00', '1899-12-30 08:00:00', '20210328080000');
+                INSERT INTO results VALUES (2, 'S2', '2021-03-30 00:00:00', '1899-12-30 10:30:00', '20210330103000');
+                INSERT INTO results VALUES (3, 'S3', '2021-03-31 11:45:00', '1899-12-30 11:45:00', '20210331114500');
+                CREATE TABLE devices (code TEXT);");
+            excelPath = CreateFile("book.xls", @"CREATE TABLE [Sheet1$] (F1 TEXT, F2 TEXT, F3 TEXT);
+                INSERT INTO [Sheet1$] VALUES ('编号', '日期', '结果'), ('1', '2021-03-28', '12.5'), ('2', '2021-03-30', '13.1'), ('3', '2021-03-31', '9.8');
+                CREATE TABLE [Sheet2$] (F1 TEXT, F2 TEXT);");
+            foxPath = CreateFile("foxdata", @"CREATE TABLE weigh (car TEXT, part TEXT, wdate DATETIME, stamp TEXT);
+                INSERT INTO weigh VALUES ('C1', 'a', '2021-03-28 08:00:00', '2021/03/28 08-00');
+                INSERT INTO weigh VALUES ('C2', 'b', '2021-03-30 00:00:00', '2021/03/30 10-30');
+                INSERT INTO weigh VALUES ('C3', 'c', '2021-03-31 11:45:00', '2021/03/31 11-45');
+                CREATE TABLE cars (code TEXT);");
+        }
+
         public void Dispose()
         {
             SQLiteConnection.ClearAllPools();
@@ -40,12 +61,7 @@ namespace CnasSynchronusDAL.Tests
 
         private AccessOpenParams Access(string version = "0", string viewName = null, string viewSql = null) => new AccessOpenParams
         {
-            StrPath = CreateFile("lab.mdb", @"CREATE TABLE IF NOT EXISTS results (id INTEGER, sample TEXT, sampled DATETIME, test_time DATETIME, code_date TEXT);
-                DELETE FROM results;
-                INSERT INTO results VALUES (1, 'S1', '2021-03-28 08:00:00', '1899-12-30 08:00:00', '20210328080000');
-                INSERT INTO results VALUES (2, 'S2', '2021-03-30 00:00:00', '1899-12-30 10:30:00', '20210330103000');
-                INSERT INTO results VALUES (3, 'S3', '2021-03-31 11:45:00', '1899-12-30 11:45:00', '20210331114500');
-                CREATE TABLE IF NOT EXISTS devices (code TEXT);"),
+            StrPath = accessPath,
             StrPwd = "",
             AccessVersionInfo = version,
             AccessSpecialDateFormat = "yyyyMMddHHmmss",
@@ -94,10 +110,7 @@ namespace CnasSynchronusDAL.Tests
 
         private ExcelOpenParams Excel(string viewName = null, string viewSql = null) => new ExcelOpenParams
         {
-            StrPath = CreateFile("book.xls", @"CREATE TABLE IF NOT EXISTS [Sheet1$] (F1 TEXT, F2 TEXT, F3 TEXT);
-                DELETE FROM [Sheet1$];
-                INSERT INTO [Sheet1$] VALUES ('编号', '日期', '结果'), ('1', '2021-03-28', '12.5'), ('2', '2021-03-30', '13.1'), ('3', '2021-03-31', '9.8');
-                CREATE TABLE IF NOT EXISTS [Sheet2$] (F1 TEXT, F2 TEXT);"),
+            StrPath = excelPath,
             ExcelFileVersion = "1",
             autoSql = new AutoSql { ExcelViewName = viewName, ExcelViewSql = viewSql }
         };
@@ -138,12 +151,7 @@ namespace CnasSynchronusDAL.Tests
 
         private FoxProOpenParams FoxPro(string method = "", string viewName = null, string viewSql = null) => new FoxProOpenParams
         {
-            StrPath = CreateFile("foxdata", @"CREATE TABLE IF NOT EXISTS weigh (car TEXT, part TEXT, wdate DATETIME, stamp TEXT);
-                DELETE FROM weigh;
-                INSERT INTO weigh VALUES ('C1', 'a', '2021-03-28 08:00:00', '2021/03/28 08-00');
-                INSERT INTO weigh VALUES ('C2', 'b', '2021-03-30 00:00:00', '2021/03/30 10-30');
-                INSERT INTO weigh VALUES ('C3', 'c', '2021-03-31 11:45:00', '2021/03/31 11-45');
-                CREATE TABLE IF NOT EXISTS cars (code TEXT);"),
+            StrPath = foxPath,
             StrUser = "admin",
             StrPwd = "",
             timeFormat = "yyyy/MM/dd HH-mm",
