@@ -2,11 +2,14 @@
 // Own code, written from DamengHelper's and DmDAL's calls only; it hands every call on to
 // Npgsql, so PostgreSQL stands in for the Dameng server. The Dameng connection string
 // "Server=..;Port=..;Database=DB.SCHEMA;User Id=..;Password=.." opens database DB with the
-// search path SCHEMA. Dameng's dictionary views (user_tables, user_tab_columns) come from
-// dm_catalog.sql beside this file.
+// search path SCHEMA, pg_catalog. Dameng's dictionary views (user_tables, user_tab_columns) and
+// its TO_DATE, which keeps the time of day, come from dm_catalog.sql beside this file; with that
+// search path they are found before PostgreSQL's own. DmDataAdapter hands a TIME column on as
+// DateTime (the time of day on 0001-01-01), as DmDAL reads it, not as Npgsql's TimeSpan.
 using System;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using Npgsql;
 
 namespace Dm
@@ -23,7 +26,7 @@ namespace Dm
         }
 
         /// <summary>
-        /// Maps Dameng's keywords to Npgsql's; Database=DB.SCHEMA becomes Database=DB, Search Path=SCHEMA.
+        /// Maps Dameng's keywords to Npgsql's; Database=DB.SCHEMA becomes Database=DB, Search Path=SCHEMA, pg_catalog.
         /// </summary>
         internal static string ToNpgsql(string strConnectionString)
         {
@@ -37,7 +40,7 @@ namespace Dm
             {
                 string[] parts = db.ToString().Split('.');
                 pg.Database = parts[0];
-                if (parts.Length > 1) pg.SearchPath = parts[1];
+                if (parts.Length > 1) pg.SearchPath = parts[1] + ", pg_catalog";
             }
             return pg.ConnectionString;
         }
@@ -166,6 +169,38 @@ namespace Dm
         public DmDataAdapter(string strSql, string strConnectionString)
         {
             SelectCommand = new DmCommand(strSql, new DmConnection(strConnectionString));
+        }
+
+        protected override int Fill(DataSet dataSet, int startRecord, int maxRecords, string srcTable, IDbCommand command, CommandBehavior behavior)
+        {
+            int rows = base.Fill(dataSet, startRecord, maxRecords, srcTable, command, behavior);
+            foreach (DataTable dt in dataSet.Tables) TimeAsDateTime(dt);
+            return rows;
+        }
+
+        protected override int Fill(DataTable[] dataTables, int startRecord, int maxRecords, IDbCommand command, CommandBehavior behavior)
+        {
+            int rows = base.Fill(dataTables, startRecord, maxRecords, command, behavior);
+            foreach (DataTable dt in dataTables) TimeAsDateTime(dt);
+            return rows;
+        }
+
+        /// <summary>
+        /// Replaces each TimeSpan column by a DateTime column of the same name and place.
+        /// </summary>
+        private static void TimeAsDateTime(DataTable dt)
+        {
+            foreach (DataColumn column in dt.Columns.Cast<DataColumn>().Where(c => c.DataType == typeof(TimeSpan)).ToList())
+            {
+                DataColumn asDateTime = dt.Columns.Add(column.ColumnName + "$time", typeof(DateTime));
+                foreach (DataRow dr in dt.Rows)
+                    if (dr[column] is TimeSpan time) dr[asDateTime] = DateTime.MinValue.Add(time);
+                int ordinal = column.Ordinal;
+                dt.Columns.Remove(column);
+                asDateTime.ColumnName = column.ColumnName;
+                asDateTime.SetOrdinal(ordinal);
+            }
+            dt.AcceptChanges();
         }
     }
 

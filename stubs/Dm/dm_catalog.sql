@@ -1,5 +1,6 @@
 -- Part of the Dameng stand-in (see Dm.cs): Dameng's dictionary views that DmDAL reads,
--- made over PostgreSQL's information_schema for the schema they are created in.
+-- made over PostgreSQL's information_schema for the schema they are created in, and Dameng's
+-- TO_DATE, which keeps the time of day (PostgreSQL's to_date drops it).
 -- tests/run applies this file with the search path set to the Dameng test schema.
 CREATE OR REPLACE VIEW user_tables AS
 SELECT t.table_name::varchar AS table_name,
@@ -34,3 +35,6 @@ SELECT c.table_name::varchar AS table_name,
        c.numeric_scale AS data_scale
 FROM information_schema.columns c
 WHERE c.table_schema = current_schema();
+
+CREATE OR REPLACE FUNCTION to_date(text, text) RETURNS timestamp
+    AS 'SELECT to_timestamp($1, $2)::timestamp' LANGUAGE sql STABLE;

@@ -9,8 +9,7 @@ namespace CnasSynchronusDAL.Tests
 {
     /// <summary>
     /// DmDBService through DamengHelper and the Dm stand-in, on PostgreSQL (database DB.SCHEMA).
-    /// GetCNASTableTypeLenth sends SQL that PostgreSQL rejects, and a TIME column can't be handed
-    /// on by the stand-in (README): cnas_result has no test_time here.
+    /// GetCNASTableTypeLenth sends SQL that PostgreSQL rejects (README).
     /// </summary>
     public class DmServiceTests : ServerServiceTests<DmOpenParams>
     {
@@ -19,8 +18,7 @@ namespace CnasSynchronusDAL.Tests
 
         public DmServiceTests()
         {
-            Exec("DROP TABLE IF EXISTS cnas_result", PgTables.ResultTable, "ALTER TABLE cnas_result DROP COLUMN test_time",
-                "INSERT INTO cnas_result VALUES ('S1','ash',1.50,'2021-03-28','2021-03-28 08:00:00','L','A1'),('S2','ash',2.50,'2021-03-30','2021-03-30 10:30:00','L','A1'),('S3','ash',3.50,'2021-03-31','2021-03-31 11:45:00','L','B1')",
+            Exec("DROP TABLE IF EXISTS cnas_result", PgTables.ResultTable, PgTables.ResultRows,
                 "DROP TABLE IF EXISTS sys_user",
                 "CREATE TABLE sys_user (username VARCHAR(32), password VARCHAR(64), loginname VARCHAR(32))",
                 $"INSERT INTO sys_user VALUES ('admin','{EncryptionOperation.GetMD5Hash("secret")}','Administrator')",
@@ -31,7 +29,7 @@ namespace CnasSynchronusDAL.Tests
         protected override ITargetDataBaseService Target => service;
         protected override ISourceDataBaseService<DmOpenParams, ConditionParams> Source => service;
         protected override DataBaseInfo Db => db;
-        protected override int ColumnCount => 7;
+        protected override int ColumnCount => 8;
 
         protected override DmOpenParams Params(string viewName = null, string viewSql = null) => new DmOpenParams
         {
@@ -47,7 +45,11 @@ namespace CnasSynchronusDAL.Tests
         /// <summary>
         /// DmDAL writes TIMESTAMP columns as text too.
         /// </summary>
-        protected override void AssertTimeAsText(DataRow s2) => Assert.Equal("2021-03-30 10:30:00", s2["updated"]);
+        protected override void AssertTimeAsText(DataRow s2)
+        {
+            base.AssertTimeAsText(s2);
+            Assert.Equal("2021-03-30 10:30:00", s2["updated"]);
+        }
 
         [Fact]
         public void GetAllCNASTablesName_ListsOnlyTheSchemasTables()

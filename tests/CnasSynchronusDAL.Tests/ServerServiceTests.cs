@@ -93,16 +93,16 @@ namespace CnasSynchronusDAL.Tests
         }
 
         [Fact]
-        public void GetInstrumentDataByDate_ReturnsLaterRowsWithDatesAsText()
+        public void GetInstrumentDataByDate_ReturnsRowsAfterTheCutOffTimeWithDatesAsText()
         {
-            ConditionParams cond = new ConditionParams { TableName = TargetRows.Table, DateColumn = "updated", DateValue = "2021-03-29 00:00:00" };
+            ConditionParams cond = new ConditionParams { TableName = TargetRows.Table, DateColumn = "updated", DateValue = "2021-03-28 09:00:00" };
             DataTable dt = Source.GetInstrumentDataByDate(Params(), cond);
             Assert.Equal(2, dt.Rows.Count);
             DataRow s2 = dt.Select("sample_no = 'S2'")[0];
             Assert.Equal("2021-03-30", s2["test_date"]);
             AssertTimeAsText(s2);
 
-            ConditionParams viewCond = new ConditionParams { TableName = "v_result", DateColumn = "updated", DateValue = "2021-03-31 00:00:00" };
+            ConditionParams viewCond = new ConditionParams { TableName = "v_result", DateColumn = "updated", DateValue = "2021-03-30 11:00:00" };
             DataTable view = Source.GetInstrumentDataByDate(Params("v_result", "select sample_no, updated from cnas_result"), viewCond);
             Assert.Equal("S3", Assert.Single(view.Rows.Cast<DataRow>())["sample_no"]);
         }
