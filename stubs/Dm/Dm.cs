@@ -199,8 +199,8 @@ namespace Dm
                 dt.Columns.Remove(column);
                 asDateTime.ColumnName = column.ColumnName;
                 asDateTime.SetOrdinal(ordinal);
+                dt.AcceptChanges();
             }
-            dt.AcceptChanges();
         }
     }
 
