@@ -81,13 +81,13 @@ namespace CnasSynchronusDAL
         {
             DataTable dtDataTema = new DataTable();
             string strSelectsql = $@"SELECT 
-                COLUMN_NAME AS 'ColumnName',
-                NULLABLE AS 'IsNullable',
-                DATA_TYPE AS 'DataType',
-                DATA_LENGTH AS 'CharMaxLenth',
-                DATA_LENGTH AS 'CharOcterLenth',
-                DATA_PRECISION AS 'NumericPrecision',
-                DATA_SCALE AS 'NumericScale' 
+                COLUMN_NAME AS ""ColumnName"",
+                NULLABLE AS ""IsNullable"",
+                DATA_TYPE AS ""DataType"",
+                DATA_LENGTH AS ""CharMaxLenth"",
+                DATA_LENGTH AS ""CharOcterLenth"",
+                DATA_PRECISION AS ""NumericPrecision"",
+                DATA_SCALE AS ""NumericScale"" 
                 FROM USER_TAB_COLUMNS 
                 WHERE TABLE_NAME = '{strTableName}'";
             try
@@ -178,11 +178,12 @@ namespace CnasSynchronusDAL
                             if (!CnasSynchronousCommon.CompareObjectOperation.DataRowCompare(dtSelect.Rows[0], dr, lstColumnName))
                             {
                                 strUpdateSql = GetUpdateSql(lstColumnName, lstPrimaryColumn, syncParamasInfos[0].TargetTable, dr);
-                                iCount += DamengHelper.ExecuteNonQuery(strUpdateSql, parms);
+                                iCount = Math.Max(iCount, 0) + DamengHelper.ExecuteNonQuery(strUpdateSql, parms);
                             }
                             else
                             {
-                                iCount = -2;
+                                if (iCount == 0)
+                                    iCount = -2;
                                 AppLog.Info("更新时发现在数据库中相同关键字段数据一致。");
                             }
                         }
@@ -193,17 +194,14 @@ namespace CnasSynchronusDAL
                     }
                     else if (iExist == 0)
                     {
-                        iCount += DamengHelper.ExecuteNonQuery(strSql, parms);
+                        iCount = Math.Max(iCount, 0) + DamengHelper.ExecuteNonQuery(strSql, parms);
                     }
                 }
             }
             catch (Exception ex)
             {
-                //询问网络是否通畅
-                if (!LinkCnasTest())
-                {
-                    iCount = -1;
-                }
+                //写入中断（连接不通或数据库报错）都返回-1
+                iCount = -1;
                 AppLog.Error(ex.Message);
             }
             return iCount;

@@ -107,8 +107,8 @@ namespace CnasSynchronusDAL
         {
             DataTable dt = new DataTable();
 
-            string strSql = "select COLUMN_NAME AS 'ColumnName',IS_NULLABLE AS 'IsNullable',DATA_TYPE AS 'DataType',CHARACTER_MAXIMUM_LENGTH AS 'CharMaxLenth',CHARACTER_OCTET_LENGTH AS 'CharOcterLenth',NUMERIC_PRECISION AS 'NumericPrecision',NUMERIC_SCALE AS 'NumericScale' FROM information_schema.COLUMNS WHERE TABLE_NAME LIKE @tablename";
-            KdbndpParameter[] parameters = new KdbndpParameter[] { new KdbndpParameter("tablename", strTableName) };
+            string strSql = "select COLUMN_NAME AS \"ColumnName\",IS_NULLABLE AS \"IsNullable\",DATA_TYPE AS \"DataType\",CHARACTER_MAXIMUM_LENGTH AS \"CharMaxLenth\",CHARACTER_OCTET_LENGTH AS \"CharOcterLenth\",NUMERIC_PRECISION AS \"NumericPrecision\",NUMERIC_SCALE AS \"NumericScale\" FROM information_schema.COLUMNS WHERE TABLE_NAME = @tablename and table_schema=@schema";
+            KdbndpParameter[] parameters = new KdbndpParameter[] { new KdbndpParameter("tablename", strTableName), new KdbndpParameter("schema", KingbaseHelper.strNameSpace) };
             try
             {               
                 dt = KingbaseHelper.ExecuteDataSet(strSql, parameters).Tables[0];
@@ -232,11 +232,12 @@ namespace CnasSynchronusDAL
                             {
                                 strUpdateSql = GetUpdateSql(lstColumnName, lstPrimaryColumn, syncParamasInfos[0].TargetTable, dr);
 
-                                iSendValue = iSendValue + KingbaseHelper.ExecuteNonQuery(strUpdateSql, parameterrsToSave);
+                                iSendValue = Math.Max(iSendValue, 0) + KingbaseHelper.ExecuteNonQuery(strUpdateSql, parameterrsToSave);
                             }
                             else
                             {
-                                iSendValue = -2;
+                                if (iSendValue == 0)
+                                    iSendValue = -2;
                                 AppLog.Info("更新时发现在数据库中相同关键字段数据一致。");
                             }
                         }
@@ -247,16 +248,14 @@ namespace CnasSynchronusDAL
                     }
                     else if (iSkeep == 0)
                     {
-                        iSendValue = iSendValue + KingbaseHelper.ExecuteNonQuery(strInsertSql, parameterrsToSave);
+                        iSendValue = Math.Max(iSendValue, 0) + KingbaseHelper.ExecuteNonQuery(strInsertSql, parameterrsToSave);
                     }
                 }
             }
             catch (Exception ex)
             {
-                if (!LinkCnasTest())
-                {
-                    iSendValue = -1;
-                }
+                //写入中断（连接不通或数据库报错）都返回-1
+                iSendValue = -1;
                 AppLog.Error(ex.Message);
             }
             return iSendValue;
@@ -354,7 +353,7 @@ namespace CnasSynchronusDAL
         internal DataTable GetLoginNameByPwd(string strUserName, string strPwd)
         {
             DataTable dt = new DataTable();
-            string strSql = "select *  FROM user WHERE userid=@userid and password=@password";
+            string strSql = "select *  FROM \"user\" WHERE userid=@userid and password=@password";
             KdbndpParameter[] parameters = new KdbndpParameter[]
             {
                 new KdbndpParameter("userid", strUserName),
@@ -393,7 +392,7 @@ namespace CnasSynchronusDAL
             string strMaxTime = "";
             try
             {
-                string strSql = string.Format("SELECT Convert(max(Convert({0},datetime)) using utf8) FROM {1}", strDateColumn, strTableName, strInstrumentColumn, strInstrumentValue);
+                string strSql = string.Format("SELECT CAST(max(CAST({0} AS timestamp)) AS varchar) FROM {1}", strDateColumn, strTableName, strInstrumentColumn, strInstrumentValue);
                 if (!string.IsNullOrWhiteSpace(strInstrumentColumn) && !string.IsNullOrWhiteSpace(strInstrumentValue))
                     strSql += string.Format(" where {0}='{1}'", strInstrumentColumn, strInstrumentValue.Replace("'", "''"));
 
@@ -433,7 +432,7 @@ namespace CnasSynchronusDAL
                 if (strViewName == strTableName && !string.IsNullOrWhiteSpace(strViewName))
                     strSql = strViewSql + " where " + strDateColumn + " >TO_TIMESTAMP('" + strSafeDate + "',  'YYYY-MM-DD HH24:MI:SS');";
                 else
-                    strSql = "select * from " + strDBName + "." + strTableName + " where \"" + strDateColumn + "\">TO_TIMESTAMP('" + strSafeDate + "',  'YYYY-MM-DD HH24:MI:SS');";
+                    strSql = "select * from " + KingbaseHelper.strNameSpace + "." + strTableName + " where \"" + strDateColumn + "\">TO_TIMESTAMP('" + strSafeDate + "',  'YYYY-MM-DD HH24:MI:SS');";
 
                 DataTable dtOpera = KingbaseHelper.ExecuteDataSet(strSql, null).Tables[0];
 

@@ -60,7 +60,7 @@ namespace CnasSynchronusDAL
         {
             KingbaseDAL kingbaseDAL = new KingbaseDAL();
             kingbaseDAL.CreateConnectString(t.StrHost, t.StrPort, t.StrServer, t.StrUser, t.StrPwd);
-            return kingbaseDAL.GetTableStruct(u.TableName, t.autoSql.KingbaseViewName, t.autoSql.KingbaseViewSql);
+            return kingbaseDAL.GetTableStruct(u.TableName, t.autoSql?.KingbaseViewName, t.autoSql?.KingbaseViewSql);
         }
 
         /// <summary>

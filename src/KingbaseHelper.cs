@@ -38,7 +38,7 @@ namespace CnasSynchronusDAL
             {
                 return (strServerHost.Split(strBiao)[0], strServerHost.Split(strBiao)[1]);
             }
-            return ("","");
+            return (strServerHost, "public");
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace CnasSynchronusDAL
         {
             try
             {
-                DataTable dataTable = ExecuteDataTable(sql, parameters);
+                DataTable dataTable = fsql.Ado.ExecuteDataTable(sql, parameters);
                 DataSet dataSet = new DataSet();
                 dataSet.Tables.Add(dataTable);
                 return dataSet;

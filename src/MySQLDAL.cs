@@ -59,7 +59,7 @@ namespace CnasSynchronusDAL
         public DataTable GetTableTypeAndLenth(string strTableName)
         {
             DataTable dt = new DataTable();
-            string strSql = "select COLUMN_NAME AS 'ColumnName',IS_NULLABLE AS 'IsNullable',DATA_TYPE AS 'DataType',CHARACTER_MAXIMUM_LENGTH AS 'CharMaxLenth',CHARACTER_OCTET_LENGTH AS 'CharOcterLenth',NUMERIC_PRECISION AS 'NumericPrecision',NUMERIC_SCALE AS 'NumericScale',COLUMN_COMMENT as 'remark' FROM information_schema.COLUMNS WHERE TABLE_NAME LIKE @tableName";
+            string strSql = "select COLUMN_NAME AS 'ColumnName',IS_NULLABLE AS 'IsNullable',DATA_TYPE AS 'DataType',CHARACTER_MAXIMUM_LENGTH AS 'CharMaxLenth',CHARACTER_OCTET_LENGTH AS 'CharOcterLenth',NUMERIC_PRECISION AS 'NumericPrecision',NUMERIC_SCALE AS 'NumericScale',COLUMN_COMMENT as 'remark' FROM information_schema.COLUMNS WHERE TABLE_NAME = @tableName AND TABLE_SCHEMA = DATABASE()";
             try
             {
                 dt = MySQLHelper.ExecuteDataTable(strSql, new MySqlParameter[] { new MySqlParameter("@tableName", strTableName) }) ?? dt;
@@ -142,11 +142,12 @@ namespace CnasSynchronusDAL
                                 strSql = GetUpdateSql(lstColumnName, lstKeyColumn, syncParamasInfos[0].TargetTable, dr);
                                 List<MySqlParameter> lstUpdateParameter = new List<MySqlParameter>(parameters);
                                 GetKeyWhereSql(lstKeyColumn, dr, lstUpdateParameter);
-                                InsertRes = InsertRes + MySQLHelper.ExecuteNonQuery(strSql, lstUpdateParameter.ToArray());
+                                InsertRes = Math.Max(InsertRes, 0) + MySQLHelper.ExecuteNonQuery(strSql, lstUpdateParameter.ToArray());
                             }
                             else
                             {
-                                InsertRes = -2;
+                                if (InsertRes == 0)
+                                    InsertRes = -2;
                                 AppLog.Info("更新时发现在数据库中相同关键字段数据一致。");
                             }
                         }
@@ -157,17 +158,15 @@ namespace CnasSynchronusDAL
                     }
                     else if (IfExistSame == 0)//不存在数据则新插入
                     {
-                        InsertRes = InsertRes + MySQLHelper.ExecuteNonQuery(strInsertSql, parameters);
+                        InsertRes = Math.Max(InsertRes, 0) + MySQLHelper.ExecuteNonQuery(strInsertSql, parameters);
 
                     }//-1表示异常
                 }
             }
             catch (Exception ex)
             {
-                if (!LinkCnasTest())
-                {
-                    InsertRes = -1;
-                }
+                //写入中断（连接不通或数据库报错）都返回-1
+                InsertRes = -1;
                 AppLog.Error(ex.Message);
             }
             return InsertRes;

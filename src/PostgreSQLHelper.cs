@@ -166,10 +166,10 @@ namespace CnasSynchronusDAL
                         {
                             int val = 0;
                             PrepareCommand(cmd, conn, tx, System.Data.CommandType.Text, sql, null);
-                            string value = cmd.ExecuteScalar().ToString();
+                            string value = cmd.ExecuteScalar()?.ToString();
                             tx.Commit();
 
-                            val = Convert.ToInt32(value);
+                            val = string.IsNullOrEmpty(value) ? 0 : Convert.ToInt32(value);
                             cmd.Parameters.Clear();
                             return val;
                         }
@@ -218,10 +218,10 @@ namespace CnasSynchronusDAL
                         {
                             int val = 0;
                             PrepareCommand(cmd, conn, tx, System.Data.CommandType.Text, sql, cmdParams);
-                            string value = cmd.ExecuteScalar().ToString();
+                            string value = cmd.ExecuteScalar()?.ToString();
                             tx.Commit();
 
-                            val = Convert.ToInt32(value);
+                            val = string.IsNullOrEmpty(value) ? 0 : Convert.ToInt32(value);
                             cmd.Parameters.Clear();
                             return val;
                         }
@@ -259,9 +259,10 @@ namespace CnasSynchronusDAL
         /// <returns>返回流式记录的行</returns>
         public static NpgsqlDataReader ExecuteReader(string sql)
         {
+            //连接由读取器关闭（CommandBehavior.CloseConnection），返回前不能释放，事务随连接关闭结束
+            NpgsqlConnection conn = new NpgsqlConnection(mConnStr);
             try
             {
-                using (NpgsqlConnection conn = new NpgsqlConnection(mConnStr))
                 {
                     conn.Open();
                     NpgsqlTransaction tx = conn.BeginTransaction();
@@ -273,7 +274,6 @@ namespace CnasSynchronusDAL
                             PrepareCommand(cmd, conn, tx, CommandType.Text, sql, null);
                             NpgsqlDataReader sdReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
 
-                            tx.Commit();
                             cmd.Parameters.Clear();
                             return sdReader;
                         }
@@ -297,6 +297,7 @@ namespace CnasSynchronusDAL
             }
             catch (Exception ex)
             {
+                conn.Close();
                 AppLog.Error(ex.Message);
                 throw;
             }

@@ -85,7 +85,7 @@ namespace CnasSynchronusDAL
         public DataTable GetTableTypeAndLenth(string strTableName)
         {
             DataTable dt = new DataTable();
-            string strSql = string.Format(@"select COLUMN_NAME AS 'ColumnName',IS_NULLABLE AS 'IsNullable',DATA_TYPE AS 'DataType',CHARACTER_MAXIMUM_LENGTH AS 'CharMaxLenth',CHARACTER_OCTET_LENGTH AS 'CharOcterLenth',NUMERIC_PRECISION AS 'NumericPrecision',NUMERIC_SCALE AS 'NumericScale' FROM information_schema.COLUMNS WHERE TABLE_NAME LIKE '{0}'", strTableName);
+            string strSql = string.Format(@"select COLUMN_NAME AS ""ColumnName"",IS_NULLABLE AS ""IsNullable"",DATA_TYPE AS ""DataType"",CHARACTER_MAXIMUM_LENGTH AS ""CharMaxLenth"",CHARACTER_OCTET_LENGTH AS ""CharOcterLenth"",NUMERIC_PRECISION AS ""NumericPrecision"",NUMERIC_SCALE AS ""NumericScale"" FROM information_schema.COLUMNS WHERE TABLE_NAME = '{0}' and table_schema='public'", strTableName);
             try
             {
                 dt = PostgreSQLHelper.ExecuteDataSet(strSql).Tables[0];
@@ -181,11 +181,12 @@ namespace CnasSynchronusDAL
                             if (!CompareObjectOperation.DataRowCompare(dtSelect.Rows[0], row, lstColumnName))
                             {
                                 strUpdateSql = GetUpdateSql(lstColumnName, lstMyColumn, syncParamasInfos[0].TargetTable, row);
-                                totalCount += PostgreSQLHelper.ExecuteNonQuery(strUpdateSql, commandParameters.Concat(GetWhereParameters(lstMyColumn, row)).ToArray());
+                                totalCount = Math.Max(totalCount, 0) + PostgreSQLHelper.ExecuteNonQuery(strUpdateSql, commandParameters.Concat(GetWhereParameters(lstMyColumn, row)).ToArray());
                             }
                             else
                             {
-                                totalCount = -2;
+                                if (totalCount == 0)
+                                    totalCount = -2;
                                 AppLog.Info("更新时发现在数据库中相同关键字段数据一致。");
                             }
                         }
@@ -197,16 +198,14 @@ namespace CnasSynchronusDAL
                     //在客户端db中找到0条数据，进行插入
                     else if (ifHaveFlage == 0)
                     {
-                        totalCount += PostgreSQLHelper.ExecuteNonQuery(strSql, commandParameters);
+                        totalCount = Math.Max(totalCount, 0) + PostgreSQLHelper.ExecuteNonQuery(strSql, commandParameters);
                     }
                 }
             }
             catch (Exception ex)
             {
-                if (!LinkCnasTest())
-                {
-                    totalCount = -1;
-                }
+                //写入中断（连接不通或数据库报错）都返回-1
+                totalCount = -1;
                 AppLog.Error(ex.Message);
             }
             return totalCount;
@@ -323,7 +322,7 @@ namespace CnasSynchronusDAL
         internal DataTable GetLoginNameByPwd(string strUserName, string strPwd)
         {
             DataTable dt = new DataTable();
-            string strSql = "select *  FROM user WHERE userid=@userid and password=@password";
+            string strSql = "select *  FROM \"user\" WHERE userid=@userid and password=@password";
             try
             {
                 NpgsqlParameter[] parameters = new NpgsqlParameter[]
@@ -360,7 +359,7 @@ namespace CnasSynchronusDAL
             string strDate = "";
             try
             {
-                string strSql = string.Format("SELECT Convert(max(Convert({0},datetime)) using utf8) FROM {1}", strDateColumn, strTableName,  strInstrumentColumn,  strInstrumentValue);
+                string strSql = string.Format("SELECT CAST(max(CAST({0} AS timestamp)) AS varchar) FROM {1}", strDateColumn, strTableName,  strInstrumentColumn,  strInstrumentValue);
                 if (!string.IsNullOrWhiteSpace(strInstrumentColumn) && !string.IsNullOrWhiteSpace(strInstrumentValue))
                     strSql += string.Format(" where {0}='{1}'", strInstrumentColumn, strInstrumentValue);
                 string dMaxDate = GetMaxTimeByTableName(strSql);

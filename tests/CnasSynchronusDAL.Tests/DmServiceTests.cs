@@ -9,7 +9,6 @@ namespace CnasSynchronusDAL.Tests
 {
     /// <summary>
     /// DmDBService through DamengHelper and the Dm stand-in, on PostgreSQL (database DB.SCHEMA).
-    /// GetCNASTableTypeLenth sends SQL that PostgreSQL rejects (README).
     /// </summary>
     public class DmServiceTests : ServerServiceTests<DmOpenParams>
     {
@@ -56,21 +55,6 @@ namespace CnasSynchronusDAL.Tests
         {
             DataTable names = service.GetAllCNASTablesName(db);
             Assert.Equal(new[] { "cnas_result", "sys_mac", "sys_user" }, names.Rows.Cast<DataRow>().Select(r => r["TABNAME"].ToString()).OrderBy(n => n));
-        }
-
-        [Fact]
-        public void GetLoginNameByPwd_ReturnsTheLoginNameForTheRightPasswordOnly()
-        {
-            DataTable ok = service.GetLoginNameByPwd(db, "admin", "secret");
-            Assert.Equal("Administrator", Assert.Single(ok.Rows.Cast<DataRow>())[0]);
-            Assert.Empty(service.GetLoginNameByPwd(db, "admin", "wrong").Rows);
-        }
-
-        [Fact]
-        public void GetMaxTimeByTableName_WithAndWithoutInstrument()
-        {
-            Assert.Equal("2021-03-31 11:45:00", service.GetMaxTimeByTableName(db, "cnas_result", "updated", "", ""));
-            Assert.Equal("2021-03-30 10:30:00", service.GetMaxTimeByTableName(db, "cnas_result", "updated", "instrument", "A1"));
         }
     }
 }

@@ -1,12 +1,14 @@
+using System.Data;
+using System.Linq;
 using CnasSynchronusIDAL;
 using CnasSynchrousModel;
+using Xunit;
 
 namespace CnasSynchronusDAL.Tests
 {
     /// <summary>
     /// KingbaseDBService through KingbaseHelper and the FreeSql stand-in, on PostgreSQL (database
-    /// DB.SCHEMA). GetCNASTableTypeLenth, GetLoginNameByPwd and GetMaxTimeByTableName send SQL that
-    /// PostgreSQL rejects (README).
+    /// DB.SCHEMA, or DB alone for its public schema).
     /// </summary>
     public class KingbaseServiceTests : ServerServiceTests<KingbaseOpenParams>
     {
@@ -15,8 +17,8 @@ namespace CnasSynchronusDAL.Tests
 
         public KingbaseServiceTests()
         {
-            Exec("DROP TABLE IF EXISTS cnas_result", PgTables.ResultTable, PgTables.ResultRows,
-                "DROP TABLE IF EXISTS macaddress", "CREATE TABLE macaddress (MAC_ADDRESS VARCHAR(32))");
+            Exec(PgTables.Tables);
+            Exec("DROP TABLE IF EXISTS macaddress", "CREATE TABLE macaddress (MAC_ADDRESS VARCHAR(32))");
         }
 
         protected override ITargetDataBaseService Target => service;
@@ -34,5 +36,26 @@ namespace CnasSynchronusDAL.Tests
 
         protected override bool CheckMacByConnectionString(string strMac) =>
             service.CheckMacMessage($"Host={db.DBHost};Port={db.DBPort};Database={db.DBName.Split('.')[0]};Username={db.DBUser};Password={db.DBPwd}", strMac);
+
+        [Fact]
+        public void ADatabaseWithoutNamespace_IsReadInItsPublicSchema()
+        {
+            DataBaseInfo dbOnly = TestSettings.Pg(db.DBName.Split('.')[0]);
+            DataTable names = service.GetAllCNASTablesName(dbOnly);
+            Assert.Contains(names.Rows.Cast<DataRow>(), r => r["TABNAME"].ToString() == TargetRows.Table);
+            Assert.Equal(ColumnCount, service.GetCNASTableTypeLenth(TargetRows.Table, dbOnly).Rows.Count);
+            KingbaseOpenParams t = Params();
+            t.StrServer = dbOnly.DBName;
+            ConditionParams cond = new ConditionParams { TableName = TargetRows.Table, DateColumn = "updated", DateValue = "2021-03-30 11:00:00" };
+            Assert.Equal("S3", Assert.Single(service.GetInstrumentDataByDate(t, cond).Rows.Cast<DataRow>())["sample_no"]);
+        }
+
+        [Fact]
+        public void GetInstrumentDataStruct_TakesParamsWithoutAutoSql()
+        {
+            KingbaseOpenParams t = Params();
+            t.autoSql = null;
+            Assert.Equal(ColumnCount, service.GetInstrumentDataStruct(t, new ConditionParams { TableName = TargetRows.Table }).Columns.Count);
+        }
     }
 }

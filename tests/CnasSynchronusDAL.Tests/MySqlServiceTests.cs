@@ -1,5 +1,3 @@
-using System.Data;
-using System.Linq;
 using CnasSynchronousCommon;
 using CnasSynchronusIDAL;
 using CnasSynchrousModel;
@@ -18,6 +16,7 @@ namespace CnasSynchronusDAL.Tests
             Exec("DROP TABLE IF EXISTS cnas_result",
                 "CREATE TABLE cnas_result (sample_no VARCHAR(32) NOT NULL PRIMARY KEY, item VARCHAR(32), val DECIMAL(10,2), test_date DATE, test_time TIME, updated DATETIME, lab VARCHAR(32), instrument VARCHAR(32))",
                 "INSERT INTO cnas_result VALUES ('S1','ash',1.50,'2021-03-28','08:00:00','2021-03-28 08:00:00','L','A1'),('S2','ash',2.50,'2021-03-30','10:30:00','2021-03-30 10:30:00','L','A1'),('S3','ash',3.50,'2021-03-31','11:45:00','2021-03-31 11:45:00','L','B1')",
+                "DROP TABLE IF EXISTS cnas1result", "CREATE TABLE cnas1result (other INT)",
                 "DROP TABLE IF EXISTS user",
                 "CREATE TABLE user (userid VARCHAR(32), password VARCHAR(64), loginname VARCHAR(32))",
                 $"INSERT INTO user VALUES ('admin','{EncryptionOperation.GetMD5Hash("secret")}','Administrator')",
@@ -49,29 +48,5 @@ namespace CnasSynchronusDAL.Tests
         }
 
         protected override bool CheckMacByConnectionString(string strMac) => service.CheckMacMessage(ConnectionString, strMac);
-
-        [Fact]
-        public void GetCNASTableTypeLenth_DescribesEachColumn()
-        {
-            DataTable types = service.GetCNASTableTypeLenth("cnas_result", db);
-            DataRow item = Assert.Single(types.Select("ColumnName = 'item'"));
-            Assert.Equal("varchar", item["DataType"].ToString());
-            Assert.Equal("32", item["CharMaxLenth"].ToString());
-        }
-
-        [Fact]
-        public void GetLoginNameByPwd_FindsTheUserByHashedPasswordOnly()
-        {
-            DataTable ok = service.GetLoginNameByPwd(db, "admin", "secret");
-            Assert.Equal("Administrator", Assert.Single(ok.Rows.Cast<DataRow>())["loginname"]);
-            Assert.Empty(service.GetLoginNameByPwd(db, "admin", "wrong").Rows);
-        }
-
-        [Fact]
-        public void GetMaxTimeByTableName_WithAndWithoutInstrument()
-        {
-            Assert.Equal("2021-03-31 11:45:00", service.GetMaxTimeByTableName(db, "cnas_result", "updated", "", ""));
-            Assert.Equal("2021-03-30 10:30:00", service.GetMaxTimeByTableName(db, "cnas_result", "updated", "instrument", "A1"));
-        }
     }
 }

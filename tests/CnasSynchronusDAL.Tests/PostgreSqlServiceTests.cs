@@ -1,13 +1,11 @@
+using CnasSynchronousCommon;
 using CnasSynchronusIDAL;
 using CnasSynchrousModel;
 using Npgsql;
+using Xunit;
 
 namespace CnasSynchronusDAL.Tests
 {
-    /// <summary>
-    /// GetCNASTableTypeLenth, GetLoginNameByPwd and GetMaxTimeByTableName send SQL that PostgreSQL
-    /// rejects (README); the other jobs are tested here.
-    /// </summary>
     public class PostgreSqlServiceTests : ServerServiceTests<PostgreSQLOpenParams>
     {
         private readonly PostgreSqlDBService service = new PostgreSqlDBService();
@@ -15,8 +13,8 @@ namespace CnasSynchronusDAL.Tests
 
         public PostgreSqlServiceTests()
         {
-            Exec("DROP TABLE IF EXISTS cnas_result", PgTables.ResultTable, PgTables.ResultRows,
-                "DROP TABLE IF EXISTS macaddress", "CREATE TABLE macaddress (MAC_ADDRESS VARCHAR(32))");
+            Exec(PgTables.Tables);
+            Exec("DROP TABLE IF EXISTS macaddress", "CREATE TABLE macaddress (MAC_ADDRESS VARCHAR(32))");
         }
 
         private string ConnectionString => PgTables.ConnectionString(db);
@@ -35,6 +33,20 @@ namespace CnasSynchronusDAL.Tests
         protected override void Exec(params string[] sqls) => PgTables.Exec(ConnectionString, sqls);
 
         protected override bool CheckMacByConnectionString(string strMac) => service.CheckMacMessage(ConnectionString, strMac);
+
+        [Fact]
+        public void PostgreSQLHelper_ReaderStaysOpenAndScalarOfNoValueIsZero()
+        {
+            PostgreSQLHelper.InitConnectionString(ConnectionString);
+            using (NpgsqlDataReader reader = PostgreSQLHelper.ExecuteReader("select sample_no from cnas_result order by sample_no"))
+            {
+                Assert.True(reader.Read());
+                Assert.Equal("S1", reader.GetString(0));
+            }
+            Assert.Equal(3, PostgreSQLHelper.ExecuteScalar("select count(*) from cnas_result"));
+            Assert.Equal(0, PostgreSQLHelper.ExecuteScalar("select 1 from cnas_result where sample_no='none'"));
+            Assert.Equal(0, PostgreSQLHelper.ExecuteScalar("select max(val) from cnas_result where sample_no=@s", new[] { new NpgsqlParameter("s", "none") }));
+        }
     }
 
     /// <summary>
@@ -43,6 +55,13 @@ namespace CnasSynchronusDAL.Tests
     internal static class PgTables
     {
         public const string ResultTable = "CREATE TABLE cnas_result (sample_no VARCHAR(32) NOT NULL PRIMARY KEY, item VARCHAR(32), val NUMERIC(10,2), test_date DATE, test_time TIME, updated TIMESTAMP, lab VARCHAR(32), instrument VARCHAR(32))";
+        public static readonly string[] Tables =
+        {
+            "DROP TABLE IF EXISTS cnas_result", ResultTable, ResultRows,
+            "DROP TABLE IF EXISTS cnas1result", "CREATE TABLE cnas1result (other INT)",
+            "DROP TABLE IF EXISTS \"user\"", "CREATE TABLE \"user\" (userid VARCHAR(32), password VARCHAR(64), loginname VARCHAR(32))",
+            $"INSERT INTO \"user\" VALUES ('admin','{EncryptionOperation.GetMD5Hash("secret")}','Administrator')"
+        };
         public const string ResultRows = "INSERT INTO cnas_result VALUES ('S1','ash',1.50,'2021-03-28','08:00:00','2021-03-28 08:00:00','L','A1'),('S2','ash',2.50,'2021-03-30','10:30:00','2021-03-30 10:30:00','L','A1'),('S3','ash',3.50,'2021-03-31','11:45:00','2021-03-31 11:45:00','L','B1')";
 
         /// <summary>

@@ -11,7 +11,9 @@ namespace CnasSynchronusDAL.Tests
     /// The jobs that the MySQL, PostgreSQL, Kingbase and Dameng services share, each run through the
     /// service as the calling program holds it: as a target and as a source. Each derived class
     /// creates cnas_result (S1 2021-03-28 08:00, S2 2021-03-30 10:30, S3 2021-03-31 11:45; instrument
-    /// A1, A1, B1) and an empty MAC table on its server.
+    /// A1, A1, B1), where columns are looked up by name cnas1result (one column: cnas_result as a
+    /// LIKE pattern matches it), a user table holding admin with the MD5 of "secret" and login name Administrator, and an empty MAC
+    /// table on its server.
     /// </summary>
     public abstract class ServerServiceTests<TParams>
     {
@@ -67,6 +69,36 @@ namespace CnasSynchronusDAL.Tests
 
             DataTable same = TargetRows.Rows(new object[] { "N2", "sulfur", "0.75", "2021-04-02", "LabA", "X9" });
             Assert.Equal(-2, Target.InsertDataToCNASTable(same, Db, TargetRows.Mapping(), "instrument", TargetRows.Fixed()));
+
+            DataTable sameThenNew = TargetRows.Rows(new object[] { "N2", "sulfur", "0.75", "2021-04-02", "LabA", "X9" }, new object[] { "N3", "ash", "2.5", "2021-04-03", "LabA", "X9" });
+            Assert.Equal(1, Target.InsertDataToCNASTable(sameThenNew, Db, TargetRows.Mapping(), "instrument", TargetRows.Fixed()));
+
+            DataTable refusedRow = TargetRows.Rows(new object[] { "N4", "ash", "2.5", "2021-04-04", "LabA", "X9" }, new object[] { "N5", "ash", "123456789012", "2021-04-05", "LabA", "X9" });
+            Assert.Equal(-1, Target.InsertDataToCNASTable(refusedRow, Db, TargetRows.Mapping(), "instrument", TargetRows.Fixed()));
+        }
+
+        [Fact]
+        public void GetCNASTableTypeLenth_DescribesEachColumnOfThatTableOnly()
+        {
+            DataTable types = Target.GetCNASTableTypeLenth(TargetRows.Table, Db);
+            Assert.Equal(ColumnCount, types.Rows.Count);
+            DataRow item = Assert.Single(types.Select("ColumnName = 'item'"));
+            Assert.Equal("32", item["CharMaxLenth"].ToString());
+        }
+
+        [Fact]
+        public void GetLoginNameByPwd_FindsTheUserByHashedPasswordOnly()
+        {
+            DataTable ok = Target.GetLoginNameByPwd(Db, "admin", "secret");
+            Assert.Equal("Administrator", Assert.Single(ok.Rows.Cast<DataRow>())["loginname"]);
+            Assert.Empty(Target.GetLoginNameByPwd(Db, "admin", "wrong").Rows);
+        }
+
+        [Fact]
+        public void GetMaxTimeByTableName_WithAndWithoutInstrument()
+        {
+            Assert.Equal("2021-03-31 11:45:00", Target.GetMaxTimeByTableName(Db, "cnas_result", "updated", "", ""));
+            Assert.Equal("2021-03-30 10:30:00", Target.GetMaxTimeByTableName(Db, "cnas_result", "updated", "instrument", "A1"));
         }
 
         [Fact]
