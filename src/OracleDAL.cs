@@ -85,7 +85,7 @@ namespace CnasSynchronusDAL
         internal static DataTable GetLoginNameByPwd(string strUserName, string strPwd)
         {
             DataTable dtYghZwInfo = new DataTable();
-            string sql = "select *  FROM user WHERE userid=:userid and password=:password";
+            string sql = "select *  FROM \"USER\" WHERE userid=:userid and password=:password";
             try
             {
                 dtYghZwInfo = GetDataTable(sql, new OracleParameter("userid", (object)strUserName ?? DBNull.Value), new OracleParameter("password", (object)strPwd ?? DBNull.Value));
@@ -106,7 +106,7 @@ namespace CnasSynchronusDAL
             {
                 // When both the instrument column and value are given, only that instrument's rows
                 // count toward the maximum.
-                string sql = $"SELECT Convert(max(Convert({strDateColumn},datetime)) using utf8) FROM {strTableName}";
+                string sql = $"SELECT TO_CHAR(MAX(CAST({strDateColumn} AS DATE)), 'YYYY-MM-DD HH24:MI:SS') FROM {strTableName}";
                 List<OracleParameter> lstParameter = new List<OracleParameter>();
                 if (!string.IsNullOrWhiteSpace(strInstrumentColumn) && !string.IsNullOrWhiteSpace(strInstrumentValue))
                 {
@@ -133,7 +133,7 @@ namespace CnasSynchronusDAL
         /// CNAS进口数据接收
         /// </summary>
         /// <param name="dt"></param>
-        /// <returns>1导入成功 0导入失败 -1连接异常 -2已存在数据</returns>
+        /// <returns>1导入成功 0导入失败 -1连接异常或写入出错 -2已存在数据</returns>
         internal static int InsertCnasData(System.Data.DataTable dt,List<SyncParamasInfo> syncParamasInfos,List<CnasConditionMapValue> lstFixedValue, string strInsumentColumn)
         {
             int retMessage = 0;
@@ -221,13 +221,13 @@ namespace CnasSynchronusDAL
                                 updataSql = GetUpdateSql(insertFields,lstPrimaryColumn,syncParamasInfos[0].TargetTable,dr,lstWhereParameter);
                                 // Update parameters are the SET values first, then the w-named key
                                 // values for the WHERE clause.
-                                retMessage += ExecuteNonQuery(updataSql,parameterList.Concat(lstWhereParameter).ToArray());
+                                retMessage = Math.Max(retMessage, 0) + ExecuteNonQuery(updataSql,parameterList.Concat(lstWhereParameter).ToArray());
                             }
                             else
                             {
-                                // This assigns rather than adds, discarding the running count.
-                                // Later rows keep adding to it, e.g. -2 then one update gives -1.
-                                retMessage = -2;
+                                // -2 only while nothing has been written; a later write starts the count from 0.
+                                if (retMessage == 0)
+                                    retMessage = -2;
                                 AppLog.Info($"更新时发现在数据库中相同关键字段数据一致。");
                             }
                         }
@@ -239,18 +239,14 @@ namespace CnasSynchronusDAL
                     else if (ifex == 0)
                     {
                         // ifex == -1 skips the row without inserting.
-                        retMessage += ExecuteNonQuery(insertSql, parameterList);
+                        retMessage = Math.Max(retMessage, 0) + ExecuteNonQuery(insertSql, parameterList);
                     }
                 }
             }
             catch (System.Exception e)
             {
-                // -1 is reported only when the database can no longer be reached. Otherwise the
-                // count reached before the error is returned.
-                if (!TestLink())
-                {
-                    retMessage = -1;
-                }
+                // A write that stops, with the database unreachable or refusing a row, gives -1.
+                retMessage = -1;
 
                 AppLog.Error(e.Message);
             }

@@ -79,11 +79,11 @@ namespace CnasSynchronusDAL
                     {
                         if (item.TableName != syncParamasInfos[0].TargetTable) continue;
                         strColumnName += item.ColumnName + ",";
-                        strColumnValue += $"@{item.ColumnName},";
+                        strColumnValue += "?,";
                         lstColumnName.Add(item.ColumnName);
                     }
                 }
-                if (!lstColumnName.Contains(strInsturmentColumn))
+                if (!string.IsNullOrWhiteSpace(strInsturmentColumn) && !lstColumnName.Contains(strInsturmentColumn))
                 {
                     strColumnName += strInsturmentColumn + ",";
                     strColumnValue += $"?,";
@@ -108,11 +108,12 @@ namespace CnasSynchronusDAL
                             if (!CompareObjectOperation.DataRowCompare(dtSelect.Rows[0], dr, lstColumnName))
                             {
                                 strUpdateSql = GetUpdateSql(lstColumnName, lstPrimaryColumn, syncParamasInfos[0].TargetTable, dr);
-                                intRet += SQLDB2Helper.ExequeryDB2Table(strUpdateSql, oleDbParameters);
+                                intRet = Math.Max(intRet, 0) + SQLDB2Helper.ExequeryDB2Table(strUpdateSql, oleDbParameters);
                             }
                             else
                             {
-                                intRet = -2;
+                                if (intRet == 0)
+                                    intRet = -2;
                                 AppLog.Info("更新时发现在数据库中相同关键字段数据一致。");
                             }
                         }
@@ -123,13 +124,14 @@ namespace CnasSynchronusDAL
                     }
                     else if (intType == 0)
                     {
-                        intRet += SQLDB2Helper.ExequeryDB2Table(strSql, oleDbParameters);
+                        intRet = Math.Max(intRet, 0) + SQLDB2Helper.ExequeryDB2Table(strSql, oleDbParameters);
                     }
 
                 }
             }
             catch (Exception ex)
             {
+                intRet = -1;
                 AppLog.Error(ex.Message);
             }
             return intRet;
@@ -286,7 +288,7 @@ namespace CnasSynchronusDAL
             string strContent = "";
             foreach (string item in lstColumnName)
             {
-                strContent += item + "=@" + item + ",";
+                strContent += item + "=?,";
             }
             if (strWhere.Length > 3 && strContent.Length > 0) strSQl = "update " + strTableName + " set " + strContent.Substring(0, strContent.Length - 1) + " where " + strWhere.Substring(0, strWhere.Length - 4);
             return strSQl;

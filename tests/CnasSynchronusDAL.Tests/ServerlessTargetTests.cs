@@ -60,7 +60,7 @@ namespace CnasSynchronusDAL.Tests
             Assert.Empty(service.GetCNASTableTypeLenth("cnas_result", db).Columns);
             Assert.Empty(service.GetLoginNameByPwd(db, "admin", "secret").Columns);
             Assert.Equal("", service.GetMaxTimeByTableName(db, "cnas_result", "updated", "instrument", "A1"));
-            Assert.Equal(0, service.InsertDataToCNASTable(OneRow(), db, TargetRows.Mapping(), "instrument", TargetRows.Fixed()));
+            Assert.Equal(-1, service.InsertDataToCNASTable(OneRow(), db, TargetRows.Mapping(), "instrument", TargetRows.Fixed()));
             Assert.Equal(0, service.InsertDataToCNASTable(TargetRows.Rows(), db, TargetRows.Mapping(), "instrument", TargetRows.Fixed()));
             Assert.False(service.CheckMacMessage(db, "00-11-22-33-44-55"));
         }
