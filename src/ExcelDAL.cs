@@ -17,7 +17,7 @@ namespace CnasSynchronusDAL
                 string strConn = "Provider = Microsoft.JET.OLEDB.4.0; Data Source = " + strPath + "; Extended Properties = 'Excel 8.0;HDR=NO;IMEX=1'; ";
                 //Excel2007+
                 if (!string.IsNullOrWhiteSpace(strExcelFileVersion) && strExcelFileVersion != "0")
-                    strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + strPath + ";" + "Extended Properties='Excel 8.0;HDR=NO;IMEX=1';";
+                    strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + strPath + ";" + "Extended Properties='Excel 12.0;HDR=NO;IMEX=1';";
 
                 using (OleDbConnection conn = new OleDbConnection(strConn))
                 {
@@ -45,7 +45,7 @@ namespace CnasSynchronusDAL
                 string strConn = "Provider = Microsoft.JET.OLEDB.4.0; Data Source = " + strPath + "; Extended Properties = 'Excel 8.0;HDR=NO;IMEX=1'; ";
                 //Excel2007+
                 if (!string.IsNullOrWhiteSpace(strExcelFileVersion) && strExcelFileVersion != "0")
-                    strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + strPath + ";" + "Extended Properties='Excel 8.0;HDR=NO;IMEX=1';";
+                    strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + strPath + ";" + "Extended Properties='Excel 12.0;HDR=NO;IMEX=1';";
 
                 using (OleDbConnection conn = new OleDbConnection(strConn))
                 {
@@ -78,7 +78,7 @@ namespace CnasSynchronusDAL
                 string strConn = "Provider = Microsoft.JET.OLEDB.4.0; Data Source = " + strPath + "; Extended Properties = 'Excel 8.0;HDR=NO;IMEX=1'; ";
                 //Excel2007+
                 if (!string.IsNullOrWhiteSpace(strExcelFileVersion) && strExcelFileVersion != "0")
-                    strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + strPath + ";" + "Extended Properties='Excel 8.0;HDR=NO;IMEX=1';";
+                    strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + strPath + ";" + "Extended Properties='Excel 12.0;HDR=NO;IMEX=1';";
 
                 using (OleDbConnection conn = new OleDbConnection(strConn))
                 {
@@ -130,7 +130,7 @@ namespace CnasSynchronusDAL
                 string strConn = "Provider = Microsoft.JET.OLEDB.4.0; Data Source = " + strPath + "; Extended Properties = 'Excel 8.0;HDR=NO;IMEX=1'; ";
                 //Excel2007+
                 if (!string.IsNullOrWhiteSpace(strExcelFileVersion) && strExcelFileVersion != "0")
-                    strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + strPath + ";" + "Extended Properties='Excel 8.0;HDR=NO;IMEX=1';";
+                    strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + strPath + ";" + "Extended Properties='Excel 12.0;HDR=NO;IMEX=1';";
 
                 using (OleDbConnection conn = new OleDbConnection(strConn))
                 {
@@ -164,7 +164,7 @@ namespace CnasSynchronusDAL
                 string strConn = "Provider=Microsoft.JET.OLEDB.4.0;Data Source=" + strPath + ";Extended Properties='Excel 8.0;HDR=NO;IMEX=1';";
                 //Excel2007+
                 if (!string.IsNullOrWhiteSpace(strExcelFileVersion) && strExcelFileVersion != "0")
-                    strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + strPath + ";" + "Extended Properties='Excel 8.0;HDR=NO;IMEX=1';";
+                    strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + strPath + ";" + "Extended Properties='Excel 12.0;HDR=NO;IMEX=1';";
 
                 using (OleDbConnection conn = new OleDbConnection(strConn))
                 {
@@ -186,6 +186,9 @@ namespace CnasSynchronusDAL
                         DataRow[] drArr = ds.Tables[0].Select(string.Format("{0}>'{1}'", strDateColumn, strDate));
                         foreach (DataRow dr in drArr)
                         {
+                            //首行是列名（HDR=NO），不作为数据
+                            if (dr == ds.Tables[0].Rows[0])
+                                continue;
                             DataRow drnew = dt1.NewRow();
                             drnew.ItemArray = dr.ItemArray;
                             dt1.Rows.Add(drnew);

@@ -166,6 +166,7 @@ namespace CnasSynchronusDAL
             }
             catch (Exception ex)
             {
+                dt = new DataTable();
                 AppLog.Error(ex.Message);
             }
             return dt;
@@ -226,7 +227,7 @@ namespace CnasSynchronusDAL
             {
                 AppLog.Error(ex.Message);
             }
-            return ds.Tables[0];
+            return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
         }
 
         private static DataTable DateAndTimeTypeOpera(System.Data.DataTable dt)

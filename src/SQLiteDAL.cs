@@ -137,6 +137,7 @@ namespace CnasSynchronusDAL
                             foreach (var item in list)
                             {
                                 cmd.CommandText = item.Key;
+                                cmd.Parameters.Clear();
                                 if (item.Value != null)
                                 {
                                     cmd.Parameters.AddRange(item.Value);
@@ -243,6 +244,7 @@ namespace CnasSynchronusDAL
             }
             catch (Exception ex)
             {
+                conn.Close();
                 AppLog.Error(ex.Message);
                 throw ex;
             }

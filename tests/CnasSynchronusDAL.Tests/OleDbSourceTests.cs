@@ -138,7 +138,7 @@ namespace CnasSynchronusDAL.Tests
         public void Excel_GetInstrumentDataByDateAndStruct()
         {
             DataTable dt = new ExcelDBService().GetInstrumentDataByDate(Excel(), new ConditionParams { TableName = "Sheet1$", DateColumn = "F2", DateValue = "2021-03-29" });
-            Assert.Equal(new[] { "2", "3" }, Column(dt, "F1").Where(v => v != "编号"));
+            Assert.Equal(new[] { "2", "3" }, Column(dt, "F1"));
 
             DataTable structure = new ExcelDBService().GetInstrumentDataStruct(Excel(), new ConditionParams { TableName = "Sheet1" });
             Assert.Equal(new[] { "F1", "F2", "F3" }, structure.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
@@ -184,6 +184,8 @@ namespace CnasSynchronusDAL.Tests
 
             DataTable special = service.GetInstrumentDataByDate(FoxPro(), new ConditionParams { TableName = "weigh", DateColumn = "stamp", DateValue = "2021-03-30 12:00:00" });
             Assert.Equal(new[] { "C3" }, Column(special, "car"));
+
+            Assert.Empty(service.GetInstrumentDataByDate(FoxPro(), new ConditionParams { TableName = "weigh", DateColumn = "nosuch", DateValue = "2021-03-29" }).Rows);
         }
 
         [Fact]
@@ -204,6 +206,7 @@ namespace CnasSynchronusDAL.Tests
             Assert.Empty(new AccessDBService().GetInstrumentData(new AccessOpenParams { StrPath = missing, StrPwd = "" }));
             Assert.Empty(new ExcelDBService().GetInstrumentData(new ExcelOpenParams { StrPath = missing }));
             Assert.Empty(new FoxProDBService().GetInstrumentData(new FoxProOpenParams { StrPath = missing, specialMethod = new SpecialMethod() }));
+            Assert.Empty(new FoxProDBService().GetInstrumentDataByTableName(new FoxProOpenParams { StrPath = missing, autosql = new AutoSql() }, new ConditionParams { TableName = "weigh" }).Rows);
             Assert.False(File.Exists(missing));
         }
     }

@@ -84,6 +84,18 @@ namespace CnasSynchronusDAL.Tests
         }
 
         [Fact]
+        public void ExecuteNonQueryBatch_BindsEachStatementsOwnParameters()
+        {
+            SQLiteDAL.SetConnectionString(path, "");
+            SQLiteDAL.ExecuteNonQueryBatch(new List<KeyValuePair<string, SQLiteParameter[]>>
+            {
+                new KeyValuePair<string, SQLiteParameter[]>("update results set sample=? where id=1", new[] { new SQLiteParameter { Value = "A" } }),
+                new KeyValuePair<string, SQLiteParameter[]>("update results set sample=? where id=2", new[] { new SQLiteParameter { Value = "B" } })
+            });
+            Assert.Equal("B", SQLiteDAL.ExecuteScalar("select sample from results where id=2"));
+        }
+
+        [Fact]
         public void AFileThatDoesNotExist_GivesEmptyResultsAndByDateThrows()
         {
             string missing = Path.Combine(dir, "no-such-dir", "missing.db");
