@@ -52,7 +52,7 @@ namespace CnasSynchronusDAL
 
                 if (lsStrings.Count >= StartLineIndex)
                 {
-                    string _value = lsStrings[StartLineIndex];
+                    string _value = lsStrings[Math.Max(StartLineIndex - 1, 0)];
                     string[] strs = _value.Trim().Split(GetSplitStrings(), StringSplitOptions.RemoveEmptyEntries);
                     if (strs.Length > 0)
                     {
@@ -86,7 +86,7 @@ namespace CnasSynchronusDAL
 
                 if (lsStrings.Count >= StartLineIndex)
                 {
-                    string _value = lsStrings[StartLineIndex];
+                    string _value = lsStrings[Math.Max(StartLineIndex - 1, 0)];
                     string[] strs = _value.Trim().Split(GetSplitStrings(), StringSplitOptions.RemoveEmptyEntries);
                     if (strs.Length > 0)
                     {
@@ -155,7 +155,7 @@ namespace CnasSynchronusDAL
                 StreamReader sr = new StreamReader(fs, GetType(strFilePath));
 
                 string value = "";
-                while (!string.IsNullOrEmpty(value = sr.ReadLine()))
+                while ((value = sr.ReadLine()) != null)
                 {
                     lsStrings.Add(value);
                 }

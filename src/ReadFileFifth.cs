@@ -52,9 +52,7 @@ namespace CnasSynchronusDAL
                     StreamReader objStreamReader = new StreamReader(fs, GetType(strFilePath));
                     string objDataInput = "";
 
-                    // Reading stops at the first empty line or at end of file, so any lines after
-                    // a blank line are never loaded.
-                    while (!string.IsNullOrEmpty(objDataInput = objStreamReader.ReadLine()))
+                    while ((objDataInput = objStreamReader.ReadLine()) != null)
                     {
                         listRow.Add(objDataInput);
                     }

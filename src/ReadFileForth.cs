@@ -52,9 +52,7 @@ namespace CnasSynchronusDAL
                     StreamReader objStreamReader = new StreamReader(fs, GetType(strFilePath));
                     string objDataInput = "";
 
-                    // Loading ends at the first blank line, so lines after a blank line are
-                    // ignored.
-                    while (!string.IsNullOrEmpty(objDataInput = objStreamReader.ReadLine()))
+                    while ((objDataInput = objStreamReader.ReadLine()) != null)
                     {
                         listRow.Add(objDataInput);
                     }

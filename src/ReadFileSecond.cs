@@ -40,15 +40,15 @@ namespace CnasSynchronusDAL
             BinaryReader r = new BinaryReader(fs, System.Text.Encoding.Default);
             int.TryParse(fs.Length.ToString(), out int i);
             byte[] ss = r.ReadBytes(i);
-            if (IsUTF8Bytes(ss) || ss[0] == 0xEF && ss[1] == 0xBB && ss[2] == 0xBF)
+            if (IsUTF8Bytes(ss) || ss.Length >= 3 && ss[0] == 0xEF && ss[1] == 0xBB && ss[2] == 0xBF)
             {
                 reVal = Encoding.UTF8;
             }
-            else if (ss[0] == 0xFE && ss[1] == 0xFF && ss[2] == 0x00)
+            else if (ss.Length >= 3 && ss[0] == 0xFE && ss[1] == 0xFF && ss[2] == 0x00)
             {
                 reVal = Encoding.BigEndianUnicode;
             }
-            else if (ss[0] == 0xFF && ss[1] == 0xFE && ss[2] == 0x41)
+            else if (ss.Length >= 3 && ss[0] == 0xFF && ss[1] == 0xFE && ss[2] == 0x41)
             {
                 reVal = Encoding.Unicode;
             }
@@ -96,7 +96,7 @@ namespace CnasSynchronusDAL
             }
             if (charByteCounter > 1)
             {
-                throw new Exception("非预期的byte格式");
+                return false;
             }
             return true;
         }
@@ -146,7 +146,7 @@ namespace CnasSynchronusDAL
                     FileStream fileStream = new FileStream(strFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                     StreamReader streamReader = new StreamReader(fileStream, GetType(strFilePath));
                     string line = "";
-                    while (!string.IsNullOrEmpty(line = streamReader.ReadLine()))
+                    while ((line = streamReader.ReadLine()) != null)
                     {
                         lstLines.Add(line);
                     }

@@ -53,9 +53,7 @@ namespace CnasSynchronusDAL
                     StreamReader objStreamReader = new StreamReader(fs, GetType(strFilePath));
                     string objDataInput = "";
 
-                    // Reading stops at the first empty line, so later lines in the file are not
-                    // loaded.
-                    while (!string.IsNullOrEmpty(objDataInput = objStreamReader.ReadLine()))
+                    while ((objDataInput = objStreamReader.ReadLine()) != null)
                     {
                         listRow.Add(objDataInput);
                     }

@@ -44,7 +44,7 @@ namespace CnasSynchronusDAL
                     StreamReader sr = new StreamReader(fs, GetType(strFilePath));
 
                     string value = "";
-                    while (!string.IsNullOrEmpty(value = sr.ReadLine()))
+                    while ((value = sr.ReadLine()) != null)
                     {
                         lsStrings.Add(value);
                     }
@@ -70,7 +70,7 @@ namespace CnasSynchronusDAL
 
                             //采用文件名中的时间，否则会出现文件名时间与存入时间不一致的情况
                             //T20210329090000.txt
-                            DateTime dtCurr = DateTime.ParseExact(string.Concat(strFilePath.Substring(strFilePath.Length - 21, 21).Take(14)),
+                            DateTime dtCurr = DateTime.ParseExact(string.Concat(strFilePath.Substring(strFilePath.Length - 18, 18).Take(14)),
                                 "yyyyMMddHHmmss", new System.Globalization.CultureInfo("zh-CN", true));
 
                             //字符截取，并转化为Datetime类型yyyy-MM-dd-HH-mm-ss  T20210329090000.txt
@@ -89,7 +89,7 @@ namespace CnasSynchronusDAL
 
                             //采用文件名中的时间，否则会出现文件名时间与存入时间不一致的情况
                             //T20210329090000.txt
-                            DateTime dtCurr = DateTime.ParseExact(string.Concat(strFilePath.Substring(strFilePath.Length - 21, 21).Take(14)),
+                            DateTime dtCurr = DateTime.ParseExact(string.Concat(strFilePath.Substring(strFilePath.Length - 18, 18).Take(14)),
                                 "yyyyMMddHHmmss", new System.Globalization.CultureInfo("zh-CN", true));
 
                             //字符截取，并转化为Datetime类型yyyy-MM-dd-HH-mm-ss  T20210329090000.txt
@@ -118,7 +118,7 @@ namespace CnasSynchronusDAL
                                     }
                                     drNew[string.Format("F{0}", (iCountCol + 1))] = strSprit;
                                     iCountCol += 1;
-                                    drNew[string.Format("F{0}", (iCountCol + 1))] = strValue.Replace(strSprit, "").Trim();
+                                    drNew[string.Format("F{0}", (iCountCol + 1))] = strValue.Substring(strSprit.Length).Trim();
                                     iCountCol += 1;
                                 }
                                 else

@@ -63,6 +63,29 @@ namespace CnasSynchronusDAL.Tests
         }
 
         [Fact]
+        public void Mode1_TakesTheColumnsFromTheStartLineAndReadsPastBlankLines()
+        {
+            TXTOpenParams t = new TXTOpenParams { TxtFileMode = "1", SplitType = "0", StartLineIndex = 2 };
+            t.StrPath = Write("last.txt", "header", "a b c");
+            Assert.Equal(3, service.GetInstrumentDataStruct(t, new ConditionParams()).Columns.Count);
+            Assert.Equal(new[] { "a", "b", "c" }, Row(Assert.Single(service.GetInstrumentDataByDate(t, new ConditionParams()).Rows.Cast<DataRow>())));
+
+            t.StrPath = Write("ragged.txt", "header", "a b c", "d e", "", "f g h");
+            DataTable dt = service.GetInstrumentDataByDate(t, new ConditionParams());
+            Assert.Equal(new[] { "a", "d", "f" }, dt.Rows.Cast<DataRow>().Select(r => r["F1"].ToString()));
+        }
+
+        [Fact]
+        public void AFileEndingInACutMultiByteCharacter_IsReadWithTheDefaultEncoding()
+        {
+            string file = Path.Combine(dir, "cut.txt");
+            File.WriteAllBytes(file, Encoding.UTF8.GetBytes("header\n1 2 3\n4 5 6").Concat(new byte[] { 0xE7, 0x81 }).ToArray());
+            Assert.Equal(Encoding.Default, TXTDAL.GetType(file));
+            TXTOpenParams t = new TXTOpenParams { TxtFileMode = "1", StrPath = file, SplitType = "0", StartLineIndex = 2 };
+            Assert.Equal(2, service.GetInstrumentDataByDate(t, new ConditionParams()).Rows.Count);
+        }
+
+        [Fact]
         public void Mode2_ReadsBatchHeaderAndCarLines()
         {
             string[] lines = new[] { "B2021001", "x", "2021-03-29 09:00", "x", "张三", "x", "x", "2", "x", "x", "x",
@@ -79,17 +102,20 @@ namespace CnasSynchronusDAL.Tests
         }
 
         [Fact]
-        public void Mode3_ReadsTenFieldLinesAndSplitsChineseTextInNineFieldLines()
+        public void Mode3_TakesTheTimeFromTheFileNameAndSplitsChineseTextInNineFieldLines()
         {
-            string file = Write("T20210329090000123.txt", "title line",
+            string file = Write("T20210329090000.txt", "title line",
                 "1 2 3 4 5 6 7 8 9 10",
-                "1 2 3 4 5 6 7 8 12.5合格");
+                "1 2 3 4 5 6 7 8 12.5合格",
+                "",
+                "1 2 3 4 5 6 7 8 合格");
             TXTOpenParams t = new TXTOpenParams { TxtFileMode = "3", StrPath = file };
             Assert.Equal(11, service.GetInstrumentDataStruct(t, new ConditionParams()).Columns.Count);
             DataTable dt = service.GetInstrumentDataByDate(t, new ConditionParams());
-            Assert.Equal(2, dt.Rows.Count);
+            Assert.Equal(3, dt.Rows.Count);
             Assert.Equal(new[] { "2021-03-29 09:00:00", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" }, Row(dt.Rows[0]));
             Assert.Equal(new[] { "2021-03-29 09:00:00", "1", "2", "3", "4", "5", "6", "7", "8", "12.5", "合格" }, Row(dt.Rows[1]));
+            Assert.Equal(new[] { "2021-03-29 09:00:00", "1", "2", "3", "4", "5", "6", "7", "8", "", "合格" }, Row(dt.Rows[2]));
         }
 
         [Fact]
