@@ -18,7 +18,6 @@ namespace CnasSynchronusDAL.Tests
         public KingbaseServiceTests()
         {
             Exec(PgTables.Tables);
-            Exec("DROP TABLE IF EXISTS macaddress", "CREATE TABLE macaddress (MAC_ADDRESS VARCHAR(32))");
         }
 
         protected override ITargetDataBaseService Target => service;

@@ -14,7 +14,6 @@ namespace CnasSynchronusDAL.Tests
         public PostgreSqlServiceTests()
         {
             Exec(PgTables.Tables);
-            Exec("DROP TABLE IF EXISTS macaddress", "CREATE TABLE macaddress (MAC_ADDRESS VARCHAR(32))");
         }
 
         private string ConnectionString => PgTables.ConnectionString(db);
@@ -50,7 +49,8 @@ namespace CnasSynchronusDAL.Tests
     }
 
     /// <summary>
-    /// PostgreSQL stands in for the PostgreSQL, Kingbase and Dameng servers.
+    /// PostgreSQL stands in for the PostgreSQL, Kingbase and Dameng servers. Tables: what the
+    /// PostgreSQL and Kingbase targets hold (see ServerServiceTests).
     /// </summary>
     internal static class PgTables
     {
@@ -60,7 +60,8 @@ namespace CnasSynchronusDAL.Tests
             "DROP TABLE IF EXISTS cnas_result", ResultTable, ResultRows,
             "DROP TABLE IF EXISTS cnas1result", "CREATE TABLE cnas1result (other INT)",
             "DROP TABLE IF EXISTS \"user\"", "CREATE TABLE \"user\" (userid VARCHAR(32), password VARCHAR(64), loginname VARCHAR(32))",
-            $"INSERT INTO \"user\" VALUES ('admin','{EncryptionOperation.GetMD5Hash("secret")}','Administrator')"
+            $"INSERT INTO \"user\" VALUES ('admin','{EncryptionOperation.GetMD5Hash("secret")}','Administrator')",
+            "DROP TABLE IF EXISTS macaddress", "CREATE TABLE macaddress (MAC_ADDRESS VARCHAR(32))"
         };
         public const string ResultRows = "INSERT INTO cnas_result VALUES ('S1','ash',1.50,'2021-03-28','08:00:00','2021-03-28 08:00:00','L','A1'),('S2','ash',2.50,'2021-03-30','10:30:00','2021-03-30 10:30:00','L','A1'),('S3','ash',3.50,'2021-03-31','11:45:00','2021-03-31 11:45:00','L','B1')";
 

@@ -12,8 +12,8 @@ namespace CnasSynchronusDAL.Tests
     /// service as the calling program holds it: as a target and as a source. Each derived class
     /// creates cnas_result (S1 2021-03-28 08:00, S2 2021-03-30 10:30, S3 2021-03-31 11:45; instrument
     /// A1, A1, B1), where columns are looked up by name cnas1result (one column: cnas_result as a
-    /// LIKE pattern matches it), a user table holding admin with the MD5 of "secret" and login name Administrator, and an empty MAC
-    /// table on its server.
+    /// LIKE pattern matches it), a user table holding admin with the MD5 of "secret" and login name
+    /// Administrator, and an empty MAC table on its server.
     /// </summary>
     public abstract class ServerServiceTests<TParams>
     {
