@@ -80,7 +80,7 @@ namespace CnasSynchronusDAL
         /// </summary>
         /// <param name="dt"></param>
         /// <returns></returns>
-        public int InsertDataToCNASTable(System.Data.DataTable dt, DataBaseInfo dataBase, List<SyncParamasInfo> syncParamasInfos, string strInstrumentColumn, List<CnasConditionMapValue> lstFixedValue = null)
+        public int InsertDataToCNASTable(DataTable dt, DataBaseInfo dataBase, List<SyncParamasInfo> syncParamasInfos, string strInstrumentColumn, List<CnasConditionMapValue> lstFixedValue = null)
         {
             SQLDB2DAL sQLDB2DAL = new SQLDB2DAL();
             sQLDB2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);

@@ -175,7 +175,7 @@ namespace CnasSynchronusDAL
                         //更新
                         if (dtSelect.Rows.Count == 1)
                         {
-                            if (!CnasSynchronousCommon.CompareObjectOperation.DataRowCompare(dtSelect.Rows[0], dr, lstColumnName))
+                            if (!CompareObjectOperation.DataRowCompare(dtSelect.Rows[0], dr, lstColumnName))
                             {
                                 strUpdateSql = GetUpdateSql(lstColumnName, lstPrimaryColumn, syncParamasInfos[0].TargetTable, dr);
                                 iCount = Math.Max(iCount, 0) + DamengHelper.ExecuteNonQuery(strUpdateSql, parms);

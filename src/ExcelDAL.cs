@@ -22,7 +22,7 @@ namespace CnasSynchronusDAL
                 using (OleDbConnection conn = new OleDbConnection(strConn))
                 {
                     conn.Open();
-                    System.Data.DataTable sheetData = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "Table" });
+                    DataTable sheetData = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "Table" });
                     string firstSheetName = sheetData.Rows[0][2].ToString();
                     string strExcel = string.Format("SELECT * FROM [{0}]", firstSheetName);
                     OleDbDataAdapter adapter = new OleDbDataAdapter(strExcel, strConn);
@@ -50,7 +50,7 @@ namespace CnasSynchronusDAL
                 using (OleDbConnection conn = new OleDbConnection(strConn))
                 {
                     conn.Open();
-                    System.Data.DataTable sheetData = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "Table" });
+                    DataTable sheetData = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "Table" });
                     string strExcel = "";
                     OleDbDataAdapter adapter = null;
                     if (strViewName == strTableName && !string.IsNullOrWhiteSpace(strViewName))
@@ -83,7 +83,7 @@ namespace CnasSynchronusDAL
                 using (OleDbConnection conn = new OleDbConnection(strConn))
                 {
                     conn.Open();
-                    System.Data.DataTable sheetData = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "Table" });
+                    DataTable sheetData = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "Table" });
                     string strExcel = "";
                     OleDbDataAdapter adapter = null;
                     if (strViewName==strTableName&&!string.IsNullOrWhiteSpace(strViewName))
@@ -135,7 +135,7 @@ namespace CnasSynchronusDAL
                 using (OleDbConnection conn = new OleDbConnection(strConn))
                 {
                     conn.Open();
-                    System.Data.DataTable sheetData = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "Table" });
+                    DataTable sheetData = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "Table" });
                     string strExcel = "";
                     OleDbDataAdapter adapter = null;
                     foreach (DataRow row in sheetData.Rows)
@@ -169,7 +169,7 @@ namespace CnasSynchronusDAL
                 using (OleDbConnection conn = new OleDbConnection(strConn))
                 {
                     conn.Open();
-                    System.Data.DataTable sheetData = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "Table" });
+                    DataTable sheetData = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "Table" });
                     string strExcel = "";
                     OleDbDataAdapter adapter = null;
                     if (strViewName == strTableName && !string.IsNullOrWhiteSpace(strViewName))

@@ -230,7 +230,7 @@ namespace CnasSynchronusDAL
             return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
         }
 
-        private static DataTable DateAndTimeTypeOpera(System.Data.DataTable dt)
+        private static DataTable DateAndTimeTypeOpera(DataTable dt)
         {
             DataTable dtRes = new DataTable();
             List<string> specialColumns = new List<string>();

@@ -1,16 +1,10 @@
 using CnasSynchronousCommon;
-using CnasSynchronusDAL;
 using Kdbndp;
-using MySql.Data.MySqlClient;
-using Oracle.ManagedDataAccess.Client;
 using System;
-using System.CodeDom;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using CnasSynchrousModel;
-using MySql.Data;
-using System.Data.SQLite;
 
 namespace CnasSynchronusDAL
 {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using CnasSynchronousCommon;
-using Dm;
 using FreeSql;
 
 namespace CnasSynchronusDAL

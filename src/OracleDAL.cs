@@ -1,12 +1,9 @@
 using CnasSynchronousCommon;
 using CnasSynchrousModel;
-using Npgsql;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Data.SQLite;
-using MySql.Data.MySqlClient;
 using Oracle.ManagedDataAccess.Client;
 
 namespace CnasSynchronusDAL
@@ -58,9 +55,9 @@ namespace CnasSynchronusDAL
             return table;
         }
 
-        public static System.Data.DataTable GetTableStruct(string strTableName, string strViewName, string strViewSql)
+        public static DataTable GetTableStruct(string strTableName, string strViewName, string strViewSql)
         {
-            System.Data.DataTable tbStructure = new System.Data.DataTable();
+            DataTable tbStructure = new DataTable();
             // An empty name returns an empty table. "where 0=1" returns the columns with no rows.
             if (strTableName.Length <= 0)
                 return tbStructure;
@@ -75,7 +72,7 @@ namespace CnasSynchronusDAL
             {
                 tbStructure = GetDataTable(sql);
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 AppLog.Error(e.Message);
             }
@@ -134,7 +131,7 @@ namespace CnasSynchronusDAL
         /// </summary>
         /// <param name="dt"></param>
         /// <returns>1导入成功 0导入失败 -1连接异常或写入出错 -2已存在数据</returns>
-        internal static int InsertCnasData(System.Data.DataTable dt,List<SyncParamasInfo> syncParamasInfos,List<CnasConditionMapValue> lstFixedValue, string strInsumentColumn)
+        internal static int InsertCnasData(DataTable dt,List<SyncParamasInfo> syncParamasInfos,List<CnasConditionMapValue> lstFixedValue, string strInsumentColumn)
         {
             int retMessage = 0;
             // An empty input returns 0 without opening a connection.
@@ -194,8 +191,8 @@ namespace CnasSynchronusDAL
                 // Substring throws and the batch ends in the catch.
                 string insertSql = string.Format("insert into {0}({1}) values({2})",syncParamasInfos[0].TargetTable,insertcolumns.Substring(0,insertcolumns.Length-1),insertvalues.Substring(0,insertvalues.Length-1));
                 string updataSql = "";
-                System.Data.DataTable dtSelect = new System.Data.DataTable();
-                foreach (System.Data.DataRow dr in dt.Rows)                
+                DataTable dtSelect = new DataTable();
+                foreach (DataRow dr in dt.Rows)                
                 {
                     // One parameter per insert field, in insertFields order. The incoming row must
                     // contain every field, or the indexer throws and the remaining rows are
@@ -243,7 +240,7 @@ namespace CnasSynchronusDAL
                     }
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 // A write that stops, with the database unreachable or refusing a row, gives -1.
                 retMessage = -1;
@@ -259,7 +256,7 @@ namespace CnasSynchronusDAL
         /// <param name="dr"></param>
         /// <param name="dtSelect">The dt select.</param>
         /// <returns>-1程序异常 0不存在 1存在</returns>
-        private static int ExistSingleCnasData(List<string> lstPrimaryColumn,string strTableName, System.Data.DataRow dr, ref System.Data.DataTable dtSelect)
+        private static int ExistSingleCnasData(List<string> lstPrimaryColumn,string strTableName, DataRow dr, ref DataTable dtSelect)
         {
             int iResult = 0;
             string strWhere = "";
@@ -346,7 +343,7 @@ namespace CnasSynchronusDAL
 
             try
             {
-                System.Data.DataTable dtbl = GetDataTable(strSql, sp);
+                DataTable dtbl = GetDataTable(strSql, sp);
                 AppLog.Info("执行语句获得最晚时间:" + strSql);
                 //当数据表中最大时间不存在时候会返回一个只有一行一列值为DBNull,空表。
                 if (dtbl != null && dtbl.Rows.Count == 1)
@@ -390,9 +387,9 @@ namespace CnasSynchronusDAL
         /// Opens a fresh connection for each call. Any error is logged and an empty table is
         /// returned, never null, so callers cannot tell a failed query from one that found no rows.
         /// </summary>
-        public static System.Data.DataTable GetDataTable(string sql, params OracleParameter[] sp)
+        public static DataTable GetDataTable(string sql, params OracleParameter[] sp)
         {
-            System.Data.DataTable dt = new System.Data.DataTable();
+            DataTable dt = new DataTable();
             try
             {
                 using (OracleConnection conn = new OracleConnection(connectionStr))
@@ -460,7 +457,7 @@ namespace CnasSynchronusDAL
         /// </summary>
         /// <param name="strTableName">The table name.</param>
         /// <returns>全表数据</returns>
-        public static System.Data.DataTable GetDataByTableName(string strTableName)
+        public static DataTable GetDataByTableName(string strTableName)
         {
             return GetDataTable("select * from " + strTableName);
         }
@@ -472,9 +469,9 @@ namespace CnasSynchronusDAL
         /// <param name="strColumnName">Name of the column.</param>
         /// <param name="strColumnValue">The column value.</param>
         /// <returns>插入日期之后的数据</returns>
-        public static System.Data.DataTable GetDataByDateColumn(string strViewName,string strViewSQL,string strTableName, string strColumnName, string strColumnValue)
+        public static DataTable GetDataByDateColumn(string strViewName,string strViewSQL,string strTableName, string strColumnName, string strColumnValue)
         {
-            System.Data.DataTable dt = new System.Data.DataTable();
+            DataTable dt = new DataTable();
             try
             {
                 string sql = "";
@@ -504,9 +501,9 @@ namespace CnasSynchronusDAL
         /// </summary>
         /// <param name="strUserName"></param>
         /// <returns></returns>
-        public static Dictionary<string, System.Data.DataTable> GetAllTableNameAndStructure(string strUserName)
+        public static Dictionary<string, DataTable> GetAllTableNameAndStructure(string strUserName)
         {
-            Dictionary<string, System.Data.DataTable> dictTableNames = new Dictionary<string, System.Data.DataTable>();
+            Dictionary<string, DataTable> dictTableNames = new Dictionary<string, DataTable>();
             try
             {
                 string strsql = "";

@@ -1,4 +1,6 @@
+using System;
 using System.Data;
+using CnasSynchronousCommon;
 using CnasSynchrousModel;
 
 namespace CnasSynchronusDAL
@@ -33,9 +35,9 @@ namespace CnasSynchronusDAL
             {
                 return OracleDAL.ExecuteNonQuery(strSql) > 0;
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                CnasSynchronousCommon.AppLog.Error(ex.Message);
+                AppLog.Error(ex.Message);
                 return false;
             }
         }

@@ -60,7 +60,7 @@ namespace CnasSynchronusDAL
                     {
                         try
                         {
-                            PrepareCommand(cmd, conn, tx, System.Data.CommandType.Text, sql, null);
+                            PrepareCommand(cmd, conn, tx, CommandType.Text, sql, null);
                             int val = cmd.ExecuteNonQuery();
                             tx.Commit();
 
@@ -113,7 +113,7 @@ namespace CnasSynchronusDAL
                     {
                         try
                         {
-                            PrepareCommand(cmd, conn, tx, System.Data.CommandType.Text, sql, cmdParams);
+                            PrepareCommand(cmd, conn, tx, CommandType.Text, sql, cmdParams);
                             int val =cmd.ExecuteNonQuery();
                             tx.Commit();
 
@@ -165,7 +165,7 @@ namespace CnasSynchronusDAL
                         try
                         {
                             int val = 0;
-                            PrepareCommand(cmd, conn, tx, System.Data.CommandType.Text, sql, null);
+                            PrepareCommand(cmd, conn, tx, CommandType.Text, sql, null);
                             string value = cmd.ExecuteScalar()?.ToString();
                             tx.Commit();
 
@@ -217,7 +217,7 @@ namespace CnasSynchronusDAL
                         try
                         {
                             int val = 0;
-                            PrepareCommand(cmd, conn, tx, System.Data.CommandType.Text, sql, cmdParams);
+                            PrepareCommand(cmd, conn, tx, CommandType.Text, sql, cmdParams);
                             string value = cmd.ExecuteScalar()?.ToString();
                             tx.Commit();
 

@@ -30,7 +30,7 @@ namespace CnasSynchronusDAL
         /// </summary>
         /// <param name="fs">文件流 流的位数复位为0</param>
         /// <returns></returns>
-        public static Encoding GetType(System.IO.FileStream fs)
+        public static Encoding GetType(FileStream fs)
         {
             byte[] Unicode = new byte[] { 0xFF, 0xFE ,(byte)'A' };
             byte[] UnicodeBIG = new byte[] { 0xFE, 0xFF, 0x00 };

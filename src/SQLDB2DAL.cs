@@ -92,7 +92,7 @@ namespace CnasSynchronusDAL
                 string strSql = string.Format("insert into {0}({1}) values({2})", syncParamasInfos[0].TargetTable, strColumnName.Substring(0, strColumnName.Length - 1), strColumnValue.Substring(0, strColumnValue.Length - 1));
                 string strUpdateSql = "";
                 DataTable dtSelect = new DataTable();
-                foreach (System.Data.DataRow dr in dt.Rows)
+                foreach (DataRow dr in dt.Rows)
                 {
                     OleDbParameter[] oleDbParameters = new OleDbParameter[lstColumnName.Count];
                     int intIndex = 0;

@@ -36,7 +36,7 @@ namespace CnasSynchronusDAL
         /// <param name="strViewSql">视图Sql</param>
         /// <param name="strTableName">表名</param>
         /// <returns>表结构</returns>
-        internal static System.Data.DataTable ReadSQLiteTableStruct(string strViewName, string strViewSql, string strTableName)
+        internal static DataTable ReadSQLiteTableStruct(string strViewName, string strViewSql, string strTableName)
         {
             DataTable dt = new DataTable();
             try
@@ -280,9 +280,9 @@ namespace CnasSynchronusDAL
         /// 读取全部表和视图的结构
         /// </summary>
         /// <returns>表名与表结构</returns>
-        public static Dictionary<string, System.Data.DataTable> ReadSQLiteTables()
+        public static Dictionary<string, DataTable> ReadSQLiteTables()
         {
-            Dictionary<string, System.Data.DataTable> dicSQLiteTable = new Dictionary<string, DataTable>();
+            Dictionary<string, DataTable> dicSQLiteTable = new Dictionary<string, DataTable>();
             try
             {
                 string sql = "";
