@@ -19,9 +19,9 @@ namespace CnasSynchronusDAL
         /// <returns></returns>
         public DataTable GetAllCNASTablesName(DataBaseInfo dataBase)
         {
-            SQLDB2DAL sQLDB2DAL = new SQLDB2DAL();
-            sQLDB2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
-            return sQLDB2DAL.GetTableNames(dataBase.DBUser);
+            SQLDB2DAL db2DAL = new SQLDB2DAL();
+            db2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            return db2DAL.GetTableNames(dataBase.DBUser);
         }
         /// <summary>
         /// 获取对应表的结构
@@ -30,9 +30,9 @@ namespace CnasSynchronusDAL
         /// <returns></returns>
         public DataTable GetCNASTablesStruct(string strTableName, DataBaseInfo dataBase)
         {
-            SQLDB2DAL sQLDB2DAL = new SQLDB2DAL();
-            sQLDB2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
-            return sQLDB2DAL.GetTableStruct(strTableName);
+            SQLDB2DAL db2DAL = new SQLDB2DAL();
+            db2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            return db2DAL.GetTableStruct(strTableName);
         }
         /// <summary>
         /// 获取cnas表结构 - 表名 _ 列名 _ 类型 -长度
@@ -41,9 +41,9 @@ namespace CnasSynchronusDAL
         /// <returns></returns>
         public DataTable GetCNASTableTypeLenth(string strTableName, DataBaseInfo dataBase)
         {
-            SQLDB2DAL sQLDB2DAL = new SQLDB2DAL();
-            sQLDB2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
-            return sQLDB2DAL.GetTableTypeAndLenth(dataBase.DBUser, strTableName);
+            SQLDB2DAL db2DAL = new SQLDB2DAL();
+            db2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            return db2DAL.GetTableTypeAndLenth(dataBase.DBUser, strTableName);
         }
         /// <summary>
         /// 校验：用户是否存在及密码是否正确
@@ -53,10 +53,10 @@ namespace CnasSynchronusDAL
         /// <returns></returns>
         public DataTable GetLoginNameByPwd(DataBaseInfo dataBase, string strUserName, string strPwd)
         {
-            SQLDB2DAL sQLDB2DAL = new SQLDB2DAL();
-            sQLDB2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            SQLDB2DAL db2DAL = new SQLDB2DAL();
+            db2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
             strPwd = CnasSynchronousCommon.EncryptionOperation.GetMD5Hash(strPwd);
-            return sQLDB2DAL.GetLoginNameByPwd(strUserName, strPwd);
+            return db2DAL.GetLoginNameByPwd(strUserName, strPwd);
         }
         /// <summary>
         /// 获取指定表中最新日期
@@ -66,9 +66,9 @@ namespace CnasSynchronusDAL
         /// <returns></returns>
         public string GetMaxTimeByTableName(DataBaseInfo dataBase, string strTableName, string strDateColumn, string strInstrumentColumn, string strInstrumentValue)
         {
-            SQLDB2DAL sQLDB2DAL = new SQLDB2DAL();
-            sQLDB2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
-            return sQLDB2DAL.GetMaxTimeByTableName(strTableName, strDateColumn, strInstrumentColumn, strInstrumentValue);
+            SQLDB2DAL db2DAL = new SQLDB2DAL();
+            db2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            return db2DAL.GetMaxTimeByTableName(strTableName, strDateColumn, strInstrumentColumn, strInstrumentValue);
         }
 
         public DataTable GetTableData(DataBaseInfo dataBase, string strSql)
@@ -82,9 +82,9 @@ namespace CnasSynchronusDAL
         /// <returns></returns>
         public int InsertDataToCNASTable(DataTable dt, DataBaseInfo dataBase, List<SyncParamasInfo> syncParamasInfos, string strInstrumentColumn, List<CnasConditionMapValue> lstFixedValue = null)
         {
-            SQLDB2DAL sQLDB2DAL = new SQLDB2DAL();
-            sQLDB2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
-            return sQLDB2DAL.InsertCnasData(dt, syncParamasInfos, strInstrumentColumn,lstFixedValue);
+            SQLDB2DAL db2DAL = new SQLDB2DAL();
+            db2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser, dataBase.DBPwd);
+            return db2DAL.InsertCnasData(dt, syncParamasInfos, strInstrumentColumn,lstFixedValue);
         }
         /// <summary>
         /// 插入数据到指定表
@@ -97,16 +97,16 @@ namespace CnasSynchronusDAL
         }
         public bool TestConnect(string strHost, string strName, string strUser, string strPwd, string strPort)
         {
-            SQLDB2DAL sQLDB2DAL = new SQLDB2DAL();
-            sQLDB2DAL.CreateConnectString(strHost, strName, strUser, strPwd);
-            return sQLDB2DAL.LinkCnasTest();
+            SQLDB2DAL db2DAL = new SQLDB2DAL();
+            db2DAL.CreateConnectString(strHost, strName, strUser, strPwd);
+            return db2DAL.LinkCnasTest();
         }
         public bool CheckMacMessage(DataBaseInfo dataBase, string strMac)
         {
-            SQLDB2DAL sQLDB2DAL = new SQLDB2DAL();
-            sQLDB2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser
+            SQLDB2DAL db2DAL = new SQLDB2DAL();
+            db2DAL.CreateConnectString(dataBase.DBHost, dataBase.DBName, dataBase.DBUser
                 , dataBase.DBPwd);
-            return sQLDB2DAL.GetLoginNameByPwd(strMac);
+            return db2DAL.GetLoginNameByPwd(strMac);
         }
     }
 }

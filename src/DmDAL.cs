@@ -108,9 +108,9 @@ namespace CnasSynchronusDAL
         /// <param name="dt"></param>
         /// <param name="syncParamasInfos"></param>
         /// <param name="lstFixedValue"></param>
-        /// <param name="strInsumentColumn"></param>
+        /// <param name="strInstrumentColumn"></param>
         /// <returns></returns>
-        public int InsertCnasData(DataTable dt, List<SyncParamasInfo> syncParamasInfos, List<CnasConditionMapValue> lstFixedValue, string strInsumentColumn)
+        public int InsertCnasData(DataTable dt, List<SyncParamasInfo> syncParamasInfos, List<CnasConditionMapValue> lstFixedValue, string strInstrumentColumn)
         {
             int iCount = 0;
             if (dt.Rows.Count <= 0) return 0;
@@ -151,11 +151,11 @@ namespace CnasSynchronusDAL
                         }
                     }
                 }
-                if (!string.IsNullOrWhiteSpace(strInsumentColumn) && !lstColumnName.Contains(strInsumentColumn.ToLower()))
+                if (!string.IsNullOrWhiteSpace(strInstrumentColumn) && !lstColumnName.Contains(strInstrumentColumn.ToLower()))
                 {
-                    strColumn = strColumn + strInsumentColumn + ",";
-                    strValue = strValue + $":{strInsumentColumn}" + ",";
-                    lstColumnName.Add(strInsumentColumn.ToLower());
+                    strColumn = strColumn + strInstrumentColumn + ",";
+                    strValue = strValue + $":{strInstrumentColumn}" + ",";
+                    lstColumnName.Add(strInstrumentColumn.ToLower());
                 }
                 string strSql = $"insert into {syncParamasInfos[0].TargetTable}({strColumn.Substring(0, strColumn.Length - 1)}) values({strValue.Substring(0, strValue.Length - 1)})";
                 string strUpdateSql = "";

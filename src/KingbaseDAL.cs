@@ -145,25 +145,25 @@ namespace CnasSynchronusDAL
         /// <param name="dt"></param>
         /// <param name="syncParamasInfos"></param>
         /// <param name="lstFixedValue"></param>
-        /// <param name="strInsumentColumn"></param>
+        /// <param name="strInstrumentColumn"></param>
         /// <returns>大于等于0：成功  小于0：失败</returns>
-        public int InsertCnasData(DataTable dt, List<SyncParamasInfo> syncParamasInfos, List<CnasConditionMapValue> lstFixedValue, string strInsumentColumn)
+        public int InsertCnasData(DataTable dt, List<SyncParamasInfo> syncParamasInfos, List<CnasConditionMapValue> lstFixedValue, string strInstrumentColumn)
         {
             int iSendValue = 0;
             if (dt.Rows.Count <= 0) return 0;
             try
             {
-                var dtQuery = from p in syncParamasInfos
+                var query = from p in syncParamasInfos
                               where p.IfPrimaryKey == true
                               select new { p.TargetField };
                 List<string> lstPrimaryColumn = new List<string>();
-                foreach (var primary in dtQuery)
+                foreach (var primary in query)
                 {
                     lstPrimaryColumn.Add(primary.TargetField);
                 }
 
-                string strNoFixSql = "";
-                string strFixSql = "";                
+                string strColumn = "";
+                string strValue = "";                
 
                 List<string> lstColumnName = new List<string>();
 
@@ -171,8 +171,8 @@ namespace CnasSynchronusDAL
                 {
                     if (!lstColumnName.Contains(sl.TargetField.ToLower()))
                     {
-                        strNoFixSql += sl.TargetField + ",";
-                        strFixSql += string.Format("@{0},",sl.TargetField.ToLower());
+                        strColumn += sl.TargetField + ",";
+                        strValue += string.Format("@{0},",sl.TargetField.ToLower());
 
                         lstColumnName.Add(sl.TargetField.ToLower());
                     }
@@ -184,26 +184,26 @@ namespace CnasSynchronusDAL
                         if (sl.TableName != syncParamasInfos[0].TargetTable) continue;
                         if (!lstColumnName.Contains(sl.ColumnName.ToLower()))
                         {
-                            strNoFixSql += sl.ColumnName + ",";
-                            strFixSql += string.Format("@{0},",sl.ColumnName.ToLower());
+                            strColumn += sl.ColumnName + ",";
+                            strValue += string.Format("@{0},",sl.ColumnName.ToLower());
 
                             lstColumnName.Add(sl.ColumnName.ToLower());
                         }
                     }
                 }
 
-                if (!string.IsNullOrWhiteSpace(strInsumentColumn))
+                if (!string.IsNullOrWhiteSpace(strInstrumentColumn))
                 {
-                    if (!lstColumnName.Contains(strInsumentColumn.ToLower()))
+                    if (!lstColumnName.Contains(strInstrumentColumn.ToLower()))
                     {
-                        strNoFixSql += strInsumentColumn + ",";
-                        strFixSql += string.Format("@{0},",strInsumentColumn);
+                        strColumn += strInstrumentColumn + ",";
+                        strValue += string.Format("@{0},",strInstrumentColumn);
 
-                        lstColumnName.Add(strInsumentColumn.ToLower());
+                        lstColumnName.Add(strInstrumentColumn.ToLower());
                     }
                 }                
 
-                string strInsertSql = string.Format("insert into {0}({1}) values({2})", syncParamasInfos[0].TargetTable, strNoFixSql.Substring(0, strNoFixSql.Length - 1), strFixSql.Substring(0, strFixSql.Length - 1));
+                string strInsertSql = string.Format("insert into {0}({1}) values({2})", syncParamasInfos[0].TargetTable, strColumn.Substring(0, strColumn.Length - 1), strValue.Substring(0, strValue.Length - 1));
 
                 string strUpdateSql = "";
 
@@ -211,14 +211,14 @@ namespace CnasSynchronusDAL
 
                 foreach (DataRow dr in dt.Rows)
                 {
-                    KdbndpParameter[] parameterrsToSave = new KdbndpParameter[lstColumnName.Count];
+                    KdbndpParameter[] parametersToSave = new KdbndpParameter[lstColumnName.Count];
                     int i = 0;                    
                     foreach(string str in lstColumnName)
                     {
-                        parameterrsToSave[i++] = new KdbndpParameter(str.ToLower(), dr[str.ToLower()]);
+                        parametersToSave[i++] = new KdbndpParameter(str.ToLower(), dr[str.ToLower()]);
                     }
-                    int iSkeep = ExistSingleCnasData(lstPrimaryColumn, syncParamasInfos[0].TargetTable, dr, ref dtTemp);
-                    if (iSkeep == 1)
+                    int iExist = ExistSingleCnasData(lstPrimaryColumn, syncParamasInfos[0].TargetTable, dr, ref dtTemp);
+                    if (iExist == 1)
                     {
                         if (dtTemp.Rows.Count == 1)
                         {
@@ -226,7 +226,7 @@ namespace CnasSynchronusDAL
                             {
                                 strUpdateSql = GetUpdateSql(lstColumnName, lstPrimaryColumn, syncParamasInfos[0].TargetTable, dr);
 
-                                iSendValue = Math.Max(iSendValue, 0) + KingbaseHelper.ExecuteNonQuery(strUpdateSql, parameterrsToSave);
+                                iSendValue = Math.Max(iSendValue, 0) + KingbaseHelper.ExecuteNonQuery(strUpdateSql, parametersToSave);
                             }
                             else
                             {
@@ -240,9 +240,9 @@ namespace CnasSynchronusDAL
                             AppLog.Error("更新时发现在数据库中多条相同关键字段数据,请重新配置关键字段。");
                         }
                     }
-                    else if (iSkeep == 0)
+                    else if (iExist == 0)
                     {
-                        iSendValue = Math.Max(iSendValue, 0) + KingbaseHelper.ExecuteNonQuery(strInsertSql, parameterrsToSave);
+                        iSendValue = Math.Max(iSendValue, 0) + KingbaseHelper.ExecuteNonQuery(strInsertSql, parametersToSave);
                     }
                 }
             }
@@ -507,7 +507,7 @@ namespace CnasSynchronusDAL
         /// <returns></returns>
         private static Dictionary<string, string> GetSpecialOperaField(string strDBName, string strTableName)
         {
-            Dictionary<string, string> dictClumnNameType = new Dictionary<string, string>();
+            Dictionary<string, string> dictColumnNameType = new Dictionary<string, string>();
             DataTable dtColumn = new DataTable();
             try
             {
@@ -525,7 +525,7 @@ namespace CnasSynchronusDAL
                     //特殊处理字段：日期类型和时间类型
                     if (dr["udt_name"].ToString().ToLower() == "date" || dr["udt_name"].ToString().ToLower() == "time")
                     {
-                        dictClumnNameType.Add(dr["column_name"].ToString(), dr["udt_name"].ToString());
+                        dictColumnNameType.Add(dr["column_name"].ToString(), dr["udt_name"].ToString());
                     }
                 }
             }
@@ -534,7 +534,7 @@ namespace CnasSynchronusDAL
                 AppLog.Error(ex.Message);
             }
 
-            return dictClumnNameType;
+            return dictColumnNameType;
         }
 
         /// <summary>
@@ -545,7 +545,7 @@ namespace CnasSynchronusDAL
         /// <returns></returns>
         private static DataTable DateAndTimeTypeOpera(DataTable dt, Dictionary<string, string> DictSpecialField)
         {
-            DataTable dtRelust = new DataTable();
+            DataTable dtResult = new DataTable();
             //添加列结构
             foreach (DataColumn dc in dt.Columns)
             {
@@ -558,23 +558,23 @@ namespace CnasSynchronusDAL
                         case "DATE":
                         case "TIME":
                             //存入的数据类型为：string
-                            dtRelust.Columns.Add(dc.ColumnName, typeof(string));
+                            dtResult.Columns.Add(dc.ColumnName, typeof(string));
                             break;
                         default:
-                            dtRelust.Columns.Add(dc.ColumnName, dc.DataType);
+                            dtResult.Columns.Add(dc.ColumnName, dc.DataType);
                             break;
                     }
                 }
                 else
                 {
-                    dtRelust.Columns.Add(dc.ColumnName, dc.DataType);
+                    dtResult.Columns.Add(dc.ColumnName, dc.DataType);
                 }
             }
             //导入行数据
             foreach (DataRow drOpera in dt.Rows)
             {
-                DataRow drTemp = dtRelust.NewRow();
-                foreach (DataColumn dc in dtRelust.Columns)
+                DataRow drTemp = dtResult.NewRow();
+                foreach (DataColumn dc in dtResult.Columns)
                 {
                     if (!DictSpecialField.ContainsKey(dc.ColumnName))
                         drTemp[dc.ColumnName] = drOpera[dc.ColumnName];
@@ -596,9 +596,9 @@ namespace CnasSynchronusDAL
                         }
                     }
                 }
-                dtRelust.Rows.Add(drTemp);
+                dtResult.Rows.Add(drTemp);
             }
-            return dtRelust;
+            return dtResult;
         }
 
 

@@ -70,7 +70,7 @@ namespace CnasSynchronusDAL
             }
             return dt;
         }
-        public int InsertCnasData(DataTable dt, List<SyncParamasInfo> syncParamasInfos, List<CnasConditionMapValue> lstFixedValue, string strInsumentColumn)
+        public int InsertCnasData(DataTable dt, List<SyncParamasInfo> syncParamasInfos, List<CnasConditionMapValue> lstFixedValue, string strInstrumentColumn)
         {
             int InsertRes = 0;
             if (dt.Rows.Count <= 0)
@@ -113,11 +113,11 @@ namespace CnasSynchronusDAL
                     }
                 }
                 //插入仪器识别
-                if (!string.IsNullOrWhiteSpace(strInsumentColumn) && !lstColumnName.Contains(strInsumentColumn.ToLower()))
+                if (!string.IsNullOrWhiteSpace(strInstrumentColumn) && !lstColumnName.Contains(strInstrumentColumn.ToLower()))
                 {
-                    strColumn = strColumn + strInsumentColumn + ",";
-                    strValueColumn += "@" + strInsumentColumn + ",";
-                    lstColumnName.Add(strInsumentColumn.ToLower());
+                    strColumn = strColumn + strInstrumentColumn + ",";
+                    strValueColumn += "@" + strInstrumentColumn + ",";
+                    lstColumnName.Add(strInstrumentColumn.ToLower());
                 }
                 string strInsertSql = string.Format("insert into {0}({1}) values({2})", syncParamasInfos[0].TargetTable, strColumn.Substring(0, strColumn.Length - 1), strValueColumn.Substring(0, strValueColumn.Length - 1));
                 string strSql = "";
@@ -305,9 +305,9 @@ namespace CnasSynchronusDAL
                 else
                     strSql = "select * from " + strDBName + "." + strTableName + " where " + strDateColumn + " >convert( '" + strDate + "',datetime)";
                 DataTable dt2 = MySQLHelper.ExecuteDataSet(strSql).Tables[0];
-                var filde = GetSpecialOperaField(strDBName, strTableName);
-                if (filde.Count > 0)
-                    dt = DateAndTimeTypeOpera(dt2, filde);
+                var dictSpecialField = GetSpecialOperaField(strDBName, strTableName);
+                if (dictSpecialField.Count > 0)
+                    dt = DateAndTimeTypeOpera(dt2, dictSpecialField);
                 else
                     dt = dt2;
             }
@@ -395,26 +395,26 @@ namespace CnasSynchronusDAL
         {
             DataTable newTable = new DataTable();
 
-            foreach (DataColumn dr in dt.Columns)
+            foreach (DataColumn dc in dt.Columns)
             {
-                if (DictSpecialField.ContainsKey(dr.ColumnName))
+                if (DictSpecialField.ContainsKey(dc.ColumnName))
                 {
-                    string strType = DictSpecialField[dr.ColumnName];
+                    string strType = DictSpecialField[dc.ColumnName];
                     switch (strType.ToUpper())
                     {
                         case "DATE":
 
                         case "TIME":
-                            newTable.Columns.Add(dr.ColumnName, typeof(string));
+                            newTable.Columns.Add(dc.ColumnName, typeof(string));
                             break;
                         default:
-                            newTable.Columns.Add(dr.ColumnName, dr.DataType);
+                            newTable.Columns.Add(dc.ColumnName, dc.DataType);
                             break;
                     }
                 }
                 else
                 {
-                    newTable.Columns.Add(dr.ColumnName, dr.DataType);
+                    newTable.Columns.Add(dc.ColumnName, dc.DataType);
                 }
             }
             foreach (DataRow dr in dt.Rows)

@@ -81,17 +81,17 @@ namespace CnasSynchronusDAL
 
         internal static DataTable GetLoginNameByPwd(string strUserName, string strPwd)
         {
-            DataTable dtYghZwInfo = new DataTable();
+            DataTable dtUser = new DataTable();
             string sql = "select *  FROM \"USER\" WHERE userid=:userid and password=:password";
             try
             {
-                dtYghZwInfo = GetDataTable(sql, new OracleParameter("userid", (object)strUserName ?? DBNull.Value), new OracleParameter("password", (object)strPwd ?? DBNull.Value));
+                dtUser = GetDataTable(sql, new OracleParameter("userid", (object)strUserName ?? DBNull.Value), new OracleParameter("password", (object)strPwd ?? DBNull.Value));
             }
             catch (Exception ex)
             {
                 AppLog.Error(ex.Message);
             }
-            return dtYghZwInfo;
+            return dtUser;
         }
 
 
@@ -110,12 +110,12 @@ namespace CnasSynchronusDAL
                     sql += $" where {strInstrumentColumn}=:instrumentValue";
                     lstParameter.Add(new OracleParameter("instrumentValue", strInstrumentValue));
                 }
-                string timeNow = GetMaxTimeByTableName(sql, lstParameter.ToArray());
+                string strTimeTmp = GetMaxTimeByTableName(sql, lstParameter.ToArray());
                 DateTime outTime = DateTime.Now;
                 // An unparsable result, including an empty table, yields "" rather than a date.
-                if (DateTime.TryParse(timeNow, out outTime))
+                if (DateTime.TryParse(strTimeTmp, out outTime))
                 {
-                    strMaxTime = timeNow;
+                    strMaxTime = strTimeTmp;
                 }
             }
             catch(Exception ex)
@@ -131,7 +131,7 @@ namespace CnasSynchronusDAL
         /// </summary>
         /// <param name="dt"></param>
         /// <returns>1导入成功 0导入失败 -1连接异常或写入出错 -2已存在数据</returns>
-        internal static int InsertCnasData(DataTable dt,List<SyncParamasInfo> syncParamasInfos,List<CnasConditionMapValue> lstFixedValue, string strInsumentColumn)
+        internal static int InsertCnasData(DataTable dt,List<SyncParamasInfo> syncParamasInfos,List<CnasConditionMapValue> lstFixedValue, string strInstrumentColumn)
         {
             int retMessage = 0;
             // An empty input returns 0 without opening a connection.
@@ -145,9 +145,9 @@ namespace CnasSynchronusDAL
                                     where p.IfPrimaryKey == true
                                     select new { p.TargetField };
                 List<string> lstPrimaryColumn = new List<string>();
-                foreach(var catField in primaryFields)
+                foreach(var primaryField in primaryFields)
                 {
-                    lstPrimaryColumn.Add(catField.TargetField);
+                    lstPrimaryColumn.Add(primaryField.TargetField);
                 }
                 string insertcolumns = "";
                 string insertvalues = "";
@@ -167,30 +167,30 @@ namespace CnasSynchronusDAL
                 //给固定值字段赋值
                 if (lstFixedValue != null)
                 {
-                    foreach (CnasConditionMapValue hashInfo in lstFixedValue)
+                    foreach (CnasConditionMapValue fixedValue in lstFixedValue)
                     {
                         // syncParamasInfos must hold at least one entry; its first TargetTable is
                         // the target for the whole batch. Fixed values for other tables are
                         // ignored.
-                        if (hashInfo.TableName != syncParamasInfos[0].TargetTable) continue;
-                        if (!insertFields.Contains(hashInfo.ColumnName.ToLower()))
+                        if (fixedValue.TableName != syncParamasInfos[0].TargetTable) continue;
+                        if (!insertFields.Contains(fixedValue.ColumnName.ToLower()))
                         {
-                            insertcolumns += $"{hashInfo.ColumnName},";
-                            insertvalues += $":{hashInfo.ColumnName.ToLower()},";
-                            insertFields.Add(hashInfo.ColumnName.ToLower());
+                            insertcolumns += $"{fixedValue.ColumnName},";
+                            insertvalues += $":{fixedValue.ColumnName.ToLower()},";
+                            insertFields.Add(fixedValue.ColumnName.ToLower());
                         }
                     }
                 }
-                if (!string.IsNullOrWhiteSpace(strInsumentColumn) && !insertFields.Contains(strInsumentColumn.ToLower()))
+                if (!string.IsNullOrWhiteSpace(strInstrumentColumn) && !insertFields.Contains(strInstrumentColumn.ToLower()))
                 {
-                    insertcolumns += $"{strInsumentColumn},";
-                    insertvalues += $":{strInsumentColumn},";
-                    insertFields.Add(strInsumentColumn.ToLower());
+                    insertcolumns += $"{strInstrumentColumn},";
+                    insertvalues += $":{strInstrumentColumn},";
+                    insertFields.Add(strInstrumentColumn.ToLower());
                 }
                 // Drops the trailing comma from each list. At least one column is needed, or
                 // Substring throws and the batch ends in the catch.
                 string insertSql = string.Format("insert into {0}({1}) values({2})",syncParamasInfos[0].TargetTable,insertcolumns.Substring(0,insertcolumns.Length-1),insertvalues.Substring(0,insertvalues.Length-1));
-                string updataSql = "";
+                string updateSql = "";
                 DataTable dtSelect = new DataTable();
                 foreach (DataRow dr in dt.Rows)                
                 {
@@ -204,8 +204,8 @@ namespace CnasSynchronusDAL
                         parameterList[fieldIndex++] = new OracleParameter(columnName, dr[columnName]);
                     }
                     // dtSelect receives the matching rows and is replaced on every hit.
-                    int ifex = ExistSingleCnasData(lstPrimaryColumn, syncParamasInfos[0].TargetTable, dr, ref dtSelect);
-                    if (ifex == 1)
+                    int iExist = ExistSingleCnasData(lstPrimaryColumn, syncParamasInfos[0].TargetTable, dr, ref dtSelect);
+                    if (iExist == 1)
                     {
                         // Only an exact single match is updated. More than one match skips the
                         // row.
@@ -215,10 +215,10 @@ namespace CnasSynchronusDAL
                             if (!CompareObjectOperation.DataRowCompare(dtSelect.Rows[0], dr, insertFields))
                             {
                                 List<OracleParameter> lstWhereParameter = new List<OracleParameter>();
-                                updataSql = GetUpdateSql(insertFields,lstPrimaryColumn,syncParamasInfos[0].TargetTable,dr,lstWhereParameter);
+                                updateSql = GetUpdateSql(insertFields,lstPrimaryColumn,syncParamasInfos[0].TargetTable,dr,lstWhereParameter);
                                 // Update parameters are the SET values first, then the w-named key
                                 // values for the WHERE clause.
-                                retMessage = Math.Max(retMessage, 0) + ExecuteNonQuery(updataSql,parameterList.Concat(lstWhereParameter).ToArray());
+                                retMessage = Math.Max(retMessage, 0) + ExecuteNonQuery(updateSql,parameterList.Concat(lstWhereParameter).ToArray());
                             }
                             else
                             {
@@ -233,9 +233,9 @@ namespace CnasSynchronusDAL
                             AppLog.Error($"更新时发现在数据库中多条相同关键字段数据,请重新配置关键字段。");
                         }
                     }
-                    else if (ifex == 0)
+                    else if (iExist == 0)
                     {
-                        // ifex == -1 skips the row without inserting.
+                        // iExist == -1 skips the row without inserting.
                         retMessage = Math.Max(retMessage, 0) + ExecuteNonQuery(insertSql, parameterList);
                     }
                 }

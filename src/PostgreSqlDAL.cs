@@ -104,7 +104,7 @@ namespace CnasSynchronusDAL
         /// <param name="syncParamasInfos"></param>
         /// <param name="lstFixedValue"></param>
         /// <returns></returns>
-        public int InsertCnasData(DataTable dt, List<SyncParamasInfo> syncParamasInfos, List<CnasConditionMapValue> lstFixedValue, string strInsumentColumn)
+        public int InsertCnasData(DataTable dt, List<SyncParamasInfo> syncParamasInfos, List<CnasConditionMapValue> lstFixedValue, string strInstrumentColumn)
         {
             int totalCount = 0;
             if (dt.Rows.Count <= 0)
@@ -116,10 +116,10 @@ namespace CnasSynchronusDAL
                 var query = from p in syncParamasInfos
                             where p.IfPrimaryKey
                             select new { p.TargetField };
-                List<string> lstMyColumn = new List<string>();
+                List<string> lstPrimaryColumn = new List<string>();
                 foreach (var item in query)
                 {
-                    lstMyColumn.Add(item.TargetField);
+                    lstPrimaryColumn.Add(item.TargetField);
                 }
                 string strColName = "";
                 string strRepVar = "";
@@ -149,11 +149,11 @@ namespace CnasSynchronusDAL
                     }
                 }
 
-                if (!string.IsNullOrWhiteSpace(strInsumentColumn) && !lstColumnName.Contains(strInsumentColumn.ToLower()))
+                if (!string.IsNullOrWhiteSpace(strInstrumentColumn) && !lstColumnName.Contains(strInstrumentColumn.ToLower()))
                 {
-                    strColName = strColName + strInsumentColumn + ",";
-                    strRepVar += string.Format("@{0},", strInsumentColumn);
-                    lstColumnName.Add(strInsumentColumn.ToLower());
+                    strColName = strColName + strInstrumentColumn + ",";
+                    strRepVar += string.Format("@{0},", strInstrumentColumn);
+                    lstColumnName.Add(strInstrumentColumn.ToLower());
                 }
 
                 string strSql = string.Format("insert into {0}({1}) values({2})", syncParamasInfos[0].TargetTable, strColName.Substring(0, strColName.Length - 1), strRepVar.Substring(0, strRepVar.Length - 1));
@@ -172,16 +172,16 @@ namespace CnasSynchronusDAL
                     }
 
                     //先查询，如果没有数据则插入数据，如果有数据则比较数据是否一致，不一致就更新
-                    var ifHaveFlage = ExistSingleCnasData(lstMyColumn, syncParamasInfos[0].TargetTable, row, ref dtSelect);
+                    var iExist = ExistSingleCnasData(lstPrimaryColumn, syncParamasInfos[0].TargetTable, row, ref dtSelect);
                     //找到一条数据，进行更新 
-                    if (ifHaveFlage == 1)
+                    if (iExist == 1)
                     {
                         if (dtSelect.Rows.Count == 1)
                         {
                             if (!CompareObjectOperation.DataRowCompare(dtSelect.Rows[0], row, lstColumnName))
                             {
-                                strUpdateSql = GetUpdateSql(lstColumnName, lstMyColumn, syncParamasInfos[0].TargetTable, row);
-                                totalCount = Math.Max(totalCount, 0) + PostgreSQLHelper.ExecuteNonQuery(strUpdateSql, commandParameters.Concat(GetWhereParameters(lstMyColumn, row)).ToArray());
+                                strUpdateSql = GetUpdateSql(lstColumnName, lstPrimaryColumn, syncParamasInfos[0].TargetTable, row);
+                                totalCount = Math.Max(totalCount, 0) + PostgreSQLHelper.ExecuteNonQuery(strUpdateSql, commandParameters.Concat(GetWhereParameters(lstPrimaryColumn, row)).ToArray());
                             }
                             else
                             {
@@ -196,7 +196,7 @@ namespace CnasSynchronusDAL
                         }
                     }
                     //在客户端db中找到0条数据，进行插入
-                    else if (ifHaveFlage == 0)
+                    else if (iExist == 0)
                     {
                         totalCount = Math.Max(totalCount, 0) + PostgreSQLHelper.ExecuteNonQuery(strSql, commandParameters);
                     }
@@ -413,9 +413,9 @@ namespace CnasSynchronusDAL
                 else
                     strSql = "select * from " + strDBName + ".public." + strTableName + " where \""+ strDateColumn + "\">TO_TIMESTAMP('" + strDate + "',  'YYYY-MM-DD HH24:MI:SS');";
                 DataTable dt2 = PostgreSQLHelper.ExecuteDataSet(strSql).Tables[0];
-                Dictionary<string, string> specialFileldDt = GetSpecialOperaField("public", strTableName); //对时间字段类型进行校验并返回非时间类型的字段列表（表在public模式下）
-                if (specialFileldDt.Count > 0)
-                    dt = DateAndTimeTypeOpera(dt2, specialFileldDt);
+                Dictionary<string, string> dictSpecialField = GetSpecialOperaField("public", strTableName); //返回日期和时间类型的字段及其类型（表在public模式下）
+                if (dictSpecialField.Count > 0)
+                    dt = DateAndTimeTypeOpera(dt2, dictSpecialField);
                 else
                     dt = dt2;
 
@@ -431,22 +431,22 @@ namespace CnasSynchronusDAL
 
         internal Dictionary<string, DataTable> GetAllTableNameAndStructure(string strDBName)
         {
-            Dictionary<string, DataTable> dtReturn = new Dictionary<string, DataTable>();
+            Dictionary<string, DataTable> dictTable = new Dictionary<string, DataTable>();
             try
             {
                 DataTable dtTableName = GetTableNames(strDBName);
                 foreach (DataRow row in dtTableName.Rows)
                 {
-                    string str = row[0].ToString();
-                    AppLog.Error("===---===" + str + "GetTableStruct(strTableName, )");
-                    dtReturn.Add(str.ToUpper(), GetTableStruct(str, "", ""));
+                    string strTableName = row[0].ToString();
+                    AppLog.Error("===---===" + strTableName + "GetTableStruct(strTableName, )");
+                    dictTable.Add(strTableName.ToUpper(), GetTableStruct(strTableName, "", ""));
                 }
             }
             catch (Exception ex)
             {
                 AppLog.Error(ex.Message);
             }
-            return dtReturn;
+            return dictTable;
         }
 
         #endregion 类实现函数

@@ -43,7 +43,7 @@ namespace CnasSynchronusDAL
             return dt;
         }
     
-        public int InsertCnasData(DataTable dt, List<SyncParamasInfo> syncParamasInfos, string strInsturmentColumn, List<CnasConditionMapValue> lstFixedValue)
+        public int InsertCnasData(DataTable dt, List<SyncParamasInfo> syncParamasInfos, string strInstrumentColumn, List<CnasConditionMapValue> lstFixedValue)
         {
             int intRet = 0;
             if (dt.Rows.Count <= 0) return 0;
@@ -83,11 +83,11 @@ namespace CnasSynchronusDAL
                         lstColumnName.Add(item.ColumnName);
                     }
                 }
-                if (!string.IsNullOrWhiteSpace(strInsturmentColumn) && !lstColumnName.Contains(strInsturmentColumn))
+                if (!string.IsNullOrWhiteSpace(strInstrumentColumn) && !lstColumnName.Contains(strInstrumentColumn))
                 {
-                    strColumnName += strInsturmentColumn + ",";
+                    strColumnName += strInstrumentColumn + ",";
                     strColumnValue += $"?,";
-                    lstColumnName.Add(strInsturmentColumn);
+                    lstColumnName.Add(strInstrumentColumn);
                 }
                 string strSql = string.Format("insert into {0}({1}) values({2})", syncParamasInfos[0].TargetTable, strColumnName.Substring(0, strColumnName.Length - 1), strColumnValue.Substring(0, strColumnValue.Length - 1));
                 string strUpdateSql = "";
@@ -100,8 +100,8 @@ namespace CnasSynchronusDAL
                     {
                         oleDbParameters[intIndex++] = new OleDbParameter(item, dr[item]);
                     }
-                    int intType = ExistSingleCnasData(lstPrimaryColumn, syncParamasInfos[0].TargetTable, dr, ref dtSelect);
-                    if (intType == 1)
+                    int intExist = ExistSingleCnasData(lstPrimaryColumn, syncParamasInfos[0].TargetTable, dr, ref dtSelect);
+                    if (intExist == 1)
                     {
                         if (dtSelect.Rows.Count == 1)
                         {
@@ -122,7 +122,7 @@ namespace CnasSynchronusDAL
                             AppLog.Error("更新时发现在数据库中多条相同关键字段数据,请重新配置关键字段。");
                         }
                     }
-                    else if (intType == 0)
+                    else if (intExist == 0)
                     {
                         intRet = Math.Max(intRet, 0) + SQLDB2Helper.ExequeryDB2Table(strSql, oleDbParameters);
                     }
@@ -243,7 +243,7 @@ namespace CnasSynchronusDAL
         }
         private int ExistSingleCnasData(List<string> lstPrimaryColumn, string strTableName, DataRow dr, ref DataTable dtSelect)
         {
-            int intType = 0;
+            int intExist = 0;
             string strSQl = "";
             string strWhere = "";
             foreach (string item in lstPrimaryColumn)
@@ -260,17 +260,17 @@ namespace CnasSynchronusDAL
                 DataTable dt = SQLDB2Helper.getDB2Table(strSQl);
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    intType = 1;
+                    intExist = 1;
                     dtSelect = dt;
                     AppLog.Info("插入前查询时存在重复数据：" + strSQl);
                 }
                 else if (dt == null)
                 {
-                    intType = -1;
+                    intExist = -1;
                     AppLog.Info("插入前查询时发生了异常：" + strSQl);
                 }
             }
-            return intType;
+            return intExist;
         }
 
         public string GetUpdateSql(List<string> lstColumnName, List<string> lstPrimaryColumn, string strTableName, DataRow dr)
