@@ -37,7 +37,7 @@ namespace CnasSynchronusDAL
         public DataTable GetTableNames(string strName)
         {
             DataTable dtTables = new DataTable();
-            string sql = string.Format(@"SELECT table_name as TABNAME FROM user_tables WHERE  TABLESPACE_NAME='MAIN'", strName);
+            string sql = @"SELECT table_name as TABNAME FROM user_tables WHERE  TABLESPACE_NAME='MAIN'";
             try
             {
                 dtTables = DamengHelper.ExecuteDataSet(sql).Tables[0];
@@ -296,8 +296,7 @@ namespace CnasSynchronusDAL
                 if(!string.IsNullOrWhiteSpace(strInstrumentColumn) && !string.IsNullOrWhiteSpace(strInstrumentValue))
                     strSql = strSql + $" WHERE {strInstrumentColumn}='{strInstrumentValue}'";
                 string strTimeTmp = GetMaxTimeByTableName(strSql);
-                DateTime dtTime;
-                if(DateTime.TryParse(strTimeTmp, out dtTime))
+                if(DateTime.TryParse(strTimeTmp, out _))
                 {
                     strTime = strTimeTmp;
                 }

@@ -386,13 +386,12 @@ namespace CnasSynchronusDAL
             string strMaxTime = "";
             try
             {
-                string strSql = string.Format("SELECT CAST(max(CAST({0} AS timestamp)) AS varchar) FROM {1}", strDateColumn, strTableName, strInstrumentColumn, strInstrumentValue);
+                string strSql = string.Format("SELECT CAST(max(CAST({0} AS timestamp)) AS varchar) FROM {1}", strDateColumn, strTableName);
                 if (!string.IsNullOrWhiteSpace(strInstrumentColumn) && !string.IsNullOrWhiteSpace(strInstrumentValue))
                     strSql += string.Format(" where {0}='{1}'", strInstrumentColumn, strInstrumentValue.Replace("'", "''"));
 
                 string strDateTime = GetMaxTimeByTableName(strSql);
-                DateTime temptime = DateTime.Now;
-                if (DateTime.TryParse(strDateTime, out temptime))
+                if (DateTime.TryParse(strDateTime, out _))
                 {
                     strMaxTime = strDateTime;
                 }

@@ -114,8 +114,7 @@ namespace CnasSynchronusDAL
                 using (OleDbConnection oleConn = new OleDbConnection(strConn))
                 {
                     oleConn.Open();
-                    DataTable dtAccess = new DataTable();
-                    dtAccess = ReadAccessTableStruct(strPath, strPwd, strAccessVersion, strViewName, strViewSQL, strTableName);
+                    DataTable dtAccess = ReadAccessTableStruct(strPath, strPwd, strAccessVersion, strViewName, strViewSQL, strTableName);
                     OleDbCommand cmd = new OleDbCommand(strSql, oleConn);
                     OleDbDataReader dataReader = cmd.ExecuteReader();
                     DateTime dtTime = DateTime.Now;
@@ -291,8 +290,7 @@ namespace CnasSynchronusDAL
                     {
                         if (dc.ColumnName.ToLower() == strDateColumn.ToLower())
                         {
-                            DateTime dtTime = DateTime.Now;
-                            if (DateTime.TryParse(dr[dc.ColumnName].ToString(), out dtTime))
+                            if (DateTime.TryParse(dr[dc.ColumnName].ToString(), out _))
                             {
                                 row[dc.ColumnName] = dr[dc.ColumnName].ToString();
 

@@ -274,13 +274,12 @@ namespace CnasSynchronusDAL
             string strRes = "";
             try
             {
-                string strSql = string.Format("SELECT Convert(max(Convert({0},datetime)) using utf8) FROM {1}", strDateColumn, strTableName, strInstrumentColumn, strInstrumentValue);
+                string strSql = string.Format("SELECT Convert(max(Convert({0},datetime)) using utf8) FROM {1}", strDateColumn, strTableName);
 
                 if (!string.IsNullOrWhiteSpace(strInstrumentColumn) && !string.IsNullOrWhiteSpace(strInstrumentValue))
                     strSql += $" where {strInstrumentColumn} like '{strInstrumentValue}%'";
                 string strNowDate = GetMaxTimeByTableName(strSql);
-                DateTime dt = DateTime.Now;
-                if (DateTime.TryParse(strNowDate, out dt))
+                if (DateTime.TryParse(strNowDate, out _))
                 {
                     strRes = strNowDate;
                 }
@@ -349,7 +348,7 @@ namespace CnasSynchronusDAL
                 if (dt != null && dt.Rows.Count == 1)
                 {
                     strRes = dt.Rows[0][0].ToString();
-                    AppLog.Info(string.Format("执行语句获得最晚时间:行数-({0}),列数-({1}),值-({2})", dt.Rows.Count, dt.Columns.Count, strRes).ToString());
+                    AppLog.Info(string.Format("执行语句获得最晚时间:行数-({0}),列数-({1}),值-({2})", dt.Rows.Count, dt.Columns.Count, strRes));
                 }
 
 

@@ -26,7 +26,7 @@ namespace CnasSynchronusDAL
         internal static DataTable GetTableNames(string dBName)
         {
             DataTable table = new DataTable();
-            string sql = string.Format(@"select table_name from user_tab_comments");
+            string sql = @"select table_name from user_tab_comments";
             try
             {
                 table = GetDataTable(sql);
@@ -111,9 +111,8 @@ namespace CnasSynchronusDAL
                     lstParameter.Add(new OracleParameter("instrumentValue", strInstrumentValue));
                 }
                 string strTimeTmp = GetMaxTimeByTableName(sql, lstParameter.ToArray());
-                DateTime outTime = DateTime.Now;
                 // An unparsable result, including an empty table, yields "" rather than a date.
-                if (DateTime.TryParse(strTimeTmp, out outTime))
+                if (DateTime.TryParse(strTimeTmp, out _))
                 {
                     strMaxTime = strTimeTmp;
                 }
@@ -431,9 +430,7 @@ namespace CnasSynchronusDAL
                 using (OracleCommand cmd = new OracleCommand(sql, conn))
                 {
                     cmd.Parameters.AddRange(sp);
-                    int i = cmd.ExecuteNonQuery();
-
-                    return i;
+                    return cmd.ExecuteNonQuery();
                 }
             }
 

@@ -359,12 +359,11 @@ namespace CnasSynchronusDAL
             string strDate = "";
             try
             {
-                string strSql = string.Format("SELECT CAST(max(CAST({0} AS timestamp)) AS varchar) FROM {1}", strDateColumn, strTableName,  strInstrumentColumn,  strInstrumentValue);
+                string strSql = string.Format("SELECT CAST(max(CAST({0} AS timestamp)) AS varchar) FROM {1}", strDateColumn, strTableName);
                 if (!string.IsNullOrWhiteSpace(strInstrumentColumn) && !string.IsNullOrWhiteSpace(strInstrumentValue))
                     strSql += string.Format(" where {0}='{1}'", strInstrumentColumn, strInstrumentValue);
                 string dMaxDate = GetMaxTimeByTableName(strSql);
-                DateTime dTimeConvert = DateTime.Now;
-                if (DateTime.TryParse(dMaxDate, out dTimeConvert))
+                if (DateTime.TryParse(dMaxDate, out _))
                 {
                     strDate = dMaxDate;
                 }
