@@ -126,7 +126,7 @@ namespace CnasSynchronusDAL
                                     string strRealTime = string.Concat(strFilePath.Substring(strFilePath.Length - iCount, iCount).Take(FileNameFormat.Length));
 
                                     DateTime dt = DateTime.ParseExact(strRealTime, FileNameFormat,
-                                        new System.Globalization.CultureInfo("zh-CN", true));
+                                        new CultureInfo("zh-CN", true));
 
                                     row["日期(系统添加)"] = dt.ToString(FileNameFormat);
                                 }

@@ -37,7 +37,7 @@ namespace CnasSynchronusDAL
             byte[] UTF8 = new byte[] { 0xEF, 0xBB, 0xBF }; //带BOM
 
             Encoding reVal = Encoding.Default;
-            BinaryReader r = new BinaryReader(fs, System.Text.Encoding.Default);
+            BinaryReader r = new BinaryReader(fs, Encoding.Default);
             int.TryParse(fs.Length.ToString(), out int i);
             byte[] ss = r.ReadBytes(i);
             if (IsUTF8Bytes(ss) || ss.Length >= 3 && ss[0] == 0xEF && ss[1] == 0xBB && ss[2] == 0xBF)

@@ -64,14 +64,14 @@ namespace CnasSynchronusDAL
                         string value = _value.Trim();
                         string[] strs = value.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
 
-                        if (strs.Length == 10)
+                        if (strs.Length == ColumnCount)
                         {
                             DataRow drNew = dtReturn.NewRow();
 
                             //采用文件名中的时间，否则会出现文件名时间与存入时间不一致的情况
                             //T20210329090000.txt
                             DateTime dtCurr = DateTime.ParseExact(string.Concat(strFilePath.Substring(strFilePath.Length - 18, 18).Take(14)),
-                                "yyyyMMddHHmmss", new System.Globalization.CultureInfo("zh-CN", true));
+                                "yyyyMMddHHmmss", new CultureInfo("zh-CN", true));
 
                             //字符截取，并转化为Datetime类型yyyy-MM-dd-HH-mm-ss  T20210329090000.txt
                             drNew["Date"] = dtCurr.ToString("yyyy-MM-dd HH:mm:ss");
@@ -90,7 +90,7 @@ namespace CnasSynchronusDAL
                             //采用文件名中的时间，否则会出现文件名时间与存入时间不一致的情况
                             //T20210329090000.txt
                             DateTime dtCurr = DateTime.ParseExact(string.Concat(strFilePath.Substring(strFilePath.Length - 18, 18).Take(14)),
-                                "yyyyMMddHHmmss", new System.Globalization.CultureInfo("zh-CN", true));
+                                "yyyyMMddHHmmss", new CultureInfo("zh-CN", true));
 
                             //字符截取，并转化为Datetime类型yyyy-MM-dd-HH-mm-ss  T20210329090000.txt
                             drNew["Date"] = dtCurr.ToString("yyyy-MM-dd HH:mm:ss");
@@ -101,7 +101,7 @@ namespace CnasSynchronusDAL
                             {
                                 string strValue = strs[j].Trim();
 
-                                if (System.Text.RegularExpressions.Regex.IsMatch(strValue, "[\\u4e00-\\u9fa5]"))
+                                if (Regex.IsMatch(strValue, "[\\u4e00-\\u9fa5]"))
                                 {
                                     char[] charValues = strValue.ToCharArray();
                                     string strSprit = "";
