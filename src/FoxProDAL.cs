@@ -138,25 +138,25 @@ namespace CnasSynchronusDAL
                     }
                     //按日期筛选
                     DataTable resTable = dt.Clone();
-                    DateTime dtpd = DateTime.Now;
+                    DateTime dtValue = DateTime.Now;
                     foreach (DataRow dataRow in dt.Rows)
                     {
-                        if (DateTime.TryParse(dataRow[u.DateColumn].ToString(),out dtpd))
+                        if (DateTime.TryParse(dataRow[u.DateColumn].ToString(),out dtValue))
                         {
-                            if (dtpd > Convert.ToDateTime(u.DateValue))
+                            if (dtValue > Convert.ToDateTime(u.DateValue))
                             {
-                                DataRow dataRow1 = resTable.NewRow();
-                                dataRow1.ItemArray = dataRow.ItemArray;
-                                resTable.Rows.Add(dataRow1);
+                                DataRow newRow = resTable.NewRow();
+                                newRow.ItemArray = dataRow.ItemArray;
+                                resTable.Rows.Add(newRow);
                             }
                         }
-                        else if (IfSepcialDateFormat(dataRow[u.DateColumn].ToString(),t.timeFormat,ref dtpd))
+                        else if (IfSepcialDateFormat(dataRow[u.DateColumn].ToString(),t.timeFormat,ref dtValue))
                         {
-                            if (dtpd > Convert.ToDateTime(u.DateValue))
+                            if (dtValue > Convert.ToDateTime(u.DateValue))
                             {
-                                DataRow dataRow1 = resTable.NewRow();
-                                dataRow1.ItemArray = dataRow.ItemArray;
-                                resTable.Rows.Add(dataRow1);
+                                DataRow newRow = resTable.NewRow();
+                                newRow.ItemArray = dataRow.ItemArray;
+                                resTable.Rows.Add(newRow);
                             }
                         }
                     }
@@ -250,7 +250,7 @@ namespace CnasSynchronusDAL
             }
             foreach (DataRow dataRow in dt.Rows)   //操作值
             {
-                DataRow dataRow1 = dtRes.NewRow();
+                DataRow newRow = dtRes.NewRow();
                 foreach (DataColumn col in dtRes.Columns)
                 {
                     if (specialColumns.Contains(col.ColumnName))
@@ -259,19 +259,19 @@ namespace CnasSynchronusDAL
                         {
                             string strTime = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("HH:mm:ss");
                             if (strTime == "00:00:00")
-                                dataRow1[col.ColumnName] = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("yyyy-MM-dd");
+                                newRow[col.ColumnName] = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("yyyy-MM-dd");
                             else
-                                dataRow1[col.ColumnName] = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("yyyy-MM-dd HH:mm:ss");
+                                newRow[col.ColumnName] = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("yyyy-MM-dd HH:mm:ss");
 
                         }
                     }
                     else
                     {
-                        dataRow1[col.ColumnName] = dataRow[col.ColumnName];
+                        newRow[col.ColumnName] = dataRow[col.ColumnName];
                     }
 
                 }
-                dtRes.Rows.Add(dataRow1);
+                dtRes.Rows.Add(newRow);
             }
             return dtRes;
         }

@@ -408,42 +408,42 @@ namespace CnasSynchronusDAL
             }
             foreach (DataRow dataRow in dt.Rows)   //操作值
             {
-                DataRow dataRow1 = dtRes.NewRow();
+                DataRow newRow = dtRes.NewRow();
                 foreach (DataColumn col in dtRes.Columns)
                 {
                     if (!DictSpecialField.ContainsKey(col.ColumnName))
-                        dataRow1[col.ColumnName] = dataRow[col.ColumnName];
+                        newRow[col.ColumnName] = dataRow[col.ColumnName];
                     else
                     {
                         switch (DictSpecialField[col.ColumnName].ToUpper())
                         {
                             case "DATE":
                                 if (dataRow[col.ColumnName] != null && dataRow[col.ColumnName].ToString() != "")
-                                    dataRow1[col.ColumnName] = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("yyyy-MM-dd");
+                                    newRow[col.ColumnName] = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("yyyy-MM-dd");
                                 break;
                             case "TIME":
                                 if (dataRow[col.ColumnName] != null && dataRow[col.ColumnName].ToString() != "")
-                                    dataRow1[col.ColumnName] = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("HH:mm:ss");
+                                    newRow[col.ColumnName] = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("HH:mm:ss");
                                 break;
                             case "DATETIME":
                                 if (dataRow[col.ColumnName] != null && dataRow[col.ColumnName].ToString() != "")
                                 {
                                     string strTime = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("HH:mm:ss");
                                     if (strTime == "00:00:00")
-                                        dataRow1[col.ColumnName] = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("yyyy-MM-dd");
+                                        newRow[col.ColumnName] = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("yyyy-MM-dd");
                                     else
-                                        dataRow1[col.ColumnName] = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("yyyy-MM-dd HH:mm:ss");
+                                        newRow[col.ColumnName] = Convert.ToDateTime(dataRow[col.ColumnName]).ToString("yyyy-MM-dd HH:mm:ss");
 
                                 }
                                 break;
                             default:
-                                dataRow1[col.ColumnName] = dataRow[col.ColumnName];
+                                newRow[col.ColumnName] = dataRow[col.ColumnName];
                                 break;
                         }
                     }
 
                 }
-                dtRes.Rows.Add(dataRow1);
+                dtRes.Rows.Add(newRow);
             }
             return dtRes;
         }
